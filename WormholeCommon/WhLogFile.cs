@@ -5,19 +5,20 @@ using System.Text;
 namespace Wormhole.Common
 {
     /// <summary>
-    /// A text log file held open between writes.
+    /// A log file held open between writes.
     /// </summary>
     public class WhLogFile
     {
-        private FileStream stream;
         private object fileLock = new object();
 
         public string FileName = "";
+        public FileStream FStream;
 
         /// <summary>
-        /// Opens FileName, creating it and its folder if needed; Append puts writes at its end, else it is emptied.
+        /// Opens FileName and its folder, Create starting it empty, else writing at its end.
+        /// Returns true when the file could NOT be opened.
         /// </summary>
-        public bool FileOpen(bool Append, FileAccess Access, FileShare Share)
+        public bool FileOpen(bool Create, FileAccess Access, FileShare Share)
         {
             lock (fileLock)
             {
@@ -29,14 +30,14 @@ namespace Wormhole.Common
                     {
                         Directory.CreateDirectory(dir);
                     }
-                    stream = new FileStream(FileName, Append ? FileMode.OpenOrCreate : FileMode.Create, Access, Share);
-                    stream.Seek(0, SeekOrigin.End);
-                    return true;
+                    FStream = new FileStream(FileName, Create ? FileMode.Create : FileMode.OpenOrCreate, Access, Share);
+                    FStream.Seek(0, SeekOrigin.End);
+                    return false;
                 }
                 catch
                 {
-                    stream = null;
-                    return false;
+                    FStream = null;
+                    return true;
                 }
             }
         }
@@ -48,18 +49,54 @@ namespace Wormhole.Common
         {
             lock (fileLock)
             {
-                if (stream == null)
+                if (FStream == null)
                 {
                     return false;
                 }
                 if (!Append)
                 {
-                    stream.SetLength(0);
+                    FStream.SetLength(0);
                 }
                 byte[] data = Encoding.UTF8.GetBytes(Text);
-                stream.Write(data, 0, data.Length);
-                stream.Flush();
+                FStream.Write(data, 0, data.Length);
+                FStream.Flush();
                 return true;
+            }
+        }
+
+        public void FileWrite(byte[] Buffer, int Count)
+        {
+            lock (fileLock)
+            {
+                FStream.Write(Buffer, 0, Count);
+            }
+        }
+
+        /// <summary>
+        /// Reads up to 4096 bytes from the current position; Size is set to the count read.
+        /// </summary>
+        public void FileRead(out byte[] Buffer, ref int Size)
+        {
+            lock (fileLock)
+            {
+                Buffer = new byte[4096];
+                Size = FStream.Read(Buffer, 0, Buffer.Length);
+            }
+        }
+
+        public void FileSeek(SeekOrigin Origin)
+        {
+            lock (fileLock)
+            {
+                FStream.Seek(0, Origin);
+            }
+        }
+
+        public void FlushFile()
+        {
+            lock (fileLock)
+            {
+                FStream.Flush();
             }
         }
 
@@ -67,10 +104,10 @@ namespace Wormhole.Common
         {
             lock (fileLock)
             {
-                if (stream != null)
+                if (FStream != null)
                 {
-                    stream.Close();
-                    stream = null;
+                    FStream.Close();
+                    FStream = null;
                 }
             }
         }

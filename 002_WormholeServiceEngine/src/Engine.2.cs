@@ -454,7 +454,7 @@ namespace Wormhole.ServiceEngine
 										// Substring(0, 3) takes a drive root such as "E:\" and
 										// needs a path of at least three characters. A shorter
 										// path throws and is caught by the empty catch.
-										if(Directory.Exists(ModuleManagerList[i].InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3)))
+										if(Directory.Exists(Path.GetPathRoot(ModuleManagerList[i].InternalModule.IncludeList[0].LatestDestPath)))
 										{
 											WriteToLog((int)Definitions.Errors.INFORMATION,MethodBase.GetCurrentMethod().Name,i,  (int)Definitions.Errors.MSG_HAS_PREVIOUS_AND_IS_ATTACHED);
 										} else 
@@ -469,7 +469,7 @@ namespace Wormhole.ServiceEngine
 										WriteToLog((int)Definitions.Errors.INFORMATION,MethodBase.GetCurrentMethod().Name,i,  (int)Definitions.Errors.MSG_NO_CHANGES_INIT_AND_NOT_ATTACHED);
 									} else if(ModuleManagerList[i].InternalModule.IncludeList[0].LatestDestPath != "")
 									{
-										if(Directory.Exists(ModuleManagerList[i].InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3)))
+										if(Directory.Exists(Path.GetPathRoot(ModuleManagerList[i].InternalModule.IncludeList[0].LatestDestPath)))
 										{
 											WriteToLog((int)Definitions.Errors.INFORMATION,MethodBase.GetCurrentMethod().Name,i,  (int)Definitions.Errors.MSG_NO_CHANGES_INIT_AND_ATTACHED);
 										} else 

@@ -11,13 +11,9 @@ using System.Threading;
 using System.Timers;
 using Lannoto.MailNotification;
 using Wormhole.Common;
-using Wormhole.Common.Definitions;
+using static Wormhole.Common.Definitions;
 using Wormhole.Common.Properties;
 using Wormhole.Delta;
-using Wormhole.Remote.Client;
-using Wormhole.Remote.FileTransfer;
-using Wormhole.Remote.FileTransfer.Client;
-using Wormhole.Remote.FileTransfer.Util;
 using IEnumerable = System.Collections.IEnumerable;
 
 namespace Wormhole.ServiceEngine

@@ -1041,9 +1041,9 @@ namespace Wormhole.ServiceEngine
                 List<string> DoubleSlashFix = new List<string>();
                 foreach (KeyValuePair<string, ListEntry> ir in SortedChangeList)
                 {
-                    // The first failing test wins. Keys or old names without a drive colon are
+                    // The first failing test wins. Keys or old names without a drive colon (or a / root) are
                     // removed, while doubled backslashes are repaired below rather than dropped.
-                    if ((ir.Key.Contains(":") == false) || (ir.Value.OldName != "" && ir.Value.OldName.Contains(":") == false))
+                    if ((ir.Key.Contains(":") == false && !ir.Key.StartsWith("/")) || (ir.Value.OldName != "" && ir.Value.OldName.Contains(":") == false && !ir.Value.OldName.StartsWith("/")))
                     {
                         LOG(Verb.Low, "FOUND DOUBLE SLASH OR COLON MISSING: " + ir.Key + ", " + ir.Value.OldName);
                         RemoveEntries.Add(ir.Key);
@@ -1053,8 +1053,8 @@ namespace Wormhole.ServiceEngine
                         LOG(Verb.Low, "FOUND DOUBLE SLASH OR COLON MISSING: " + ir.Key + ", " + ir.Value.OldName);
                         DoubleSlashFix.Add(ir.Key);
                     }
-                    else if ((ir.Key.Substring(ir.Key.IndexOf(':')).Length < 3)
-                        || ((ir.Value.OldName != "") && (ir.Value.OldName.Substring(ir.Value.OldName.IndexOf(':')).Length < 3)))
+                    else if ((ir.Key.Substring(Math.Max(ir.Key.IndexOf(':'), 0)).Length < 3)
+                        || ((ir.Value.OldName != "") && (ir.Value.OldName.Substring(Math.Max(ir.Value.OldName.IndexOf(':'), 0)).Length < 3)))
                     {
                         LOG(Verb.Low, "STRING NOT LONG ENOUGH: " + ir.Key + ", " + ir.Value.OldName);
                         RemoveEntries.Add(ir.Key);

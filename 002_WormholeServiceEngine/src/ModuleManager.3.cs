@@ -5,10 +5,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Xml.Serialization;
 using Wormhole.Common;
-using Wormhole.Common.Definitions;
+using static Wormhole.Common.Definitions;
 using Wormhole.Common.Properties;
 using Wormhole.Common.Security;
-using Wormhole.Remoting;
 using Wormhole.Delta;
 using System.Security.Cryptography;
 
@@ -42,7 +41,7 @@ namespace Wormhole.ServiceEngine
                 do
                 {
                     //Decrypt each line that was read
-                    writer.WriteLine(GeneralEncryption.Decrypt(line, Properties.FileNames.Default.ENCRYPTION_KEY));
+                    writer.WriteLine(GeneralEncryption.Decrypt(line, FileNames.Default.ENCRYPTION_KEY));
 
                     line = reader.ReadLine();
                 }
@@ -378,16 +377,16 @@ namespace Wormhole.ServiceEngine
             foreach (string File in FilesInTemp)
             {
                 //First see if there is a file with the same name ( an old file)
-                if (File == DestinationFolder + FileName) //old sig file that didnt finish its job
+                if (WhCopyUtilities.PathGetFileName(File) == FileName) //old sig file that didnt finish its job
                 {
                     ifoldfoundnosig = true;
-                    OldFileName = File;
+                    OldFileName = DestinationFolder + FileName;
                 }
                 //Then see if there is a file with the same name and the csdsig extension
-                if (File == DestinationFolder + FileName + ".csdsig")
+                if (WhCopyUtilities.PathGetFileName(File) == FileName + ".csdsig")
                 {
                     ifoldandsigfound = true;
-                    SigFileName = File;
+                    SigFileName = DestinationFolder + FileName + ".csdsig";
                 }
             }
 

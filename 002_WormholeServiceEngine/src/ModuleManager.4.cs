@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Wormhole.Common;
-using Wormhole.Common.Definitions;
+using static Wormhole.Common.Definitions;
 using Wormhole.Delta;
 
 namespace Wormhole.ServiceEngine

@@ -5,12 +5,10 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Diagnostics;
 
-using Wormhole.Remoting;
 using Wormhole.Common;
-using Wormhole.Common.Definitions;
+using static Wormhole.Common.Definitions;
 using Wormhole.Common.Properties;
 using Wormhole.Delta;
-using Wormhole.ServiceEngine.MailNotification;
 
 
 
@@ -580,7 +578,7 @@ namespace Wormhole.ServiceEngine
                                                 // Drive presence is checked here through its root,
                                                 // the first three characters such as "E:\", in the
                                                 // same way LatestDriveExists is used elsewhere.
-                                                if (!Directory.Exists(InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3)))
+                                                if (!Directory.Exists(Path.GetPathRoot(InternalModule.IncludeList[0].LatestDestPath)))
                                                 {
                                                     Deleted = true;
                                                     UpdateStatus(1, MethodInfo.GetCurrentMethod().Name, "Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3), Status.Error, 4048, null);
@@ -921,7 +919,7 @@ namespace Wormhole.ServiceEngine
                                     }
                                     else
                                     {
-                                        if (!Directory.Exists(InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3)))
+                                        if (!Directory.Exists(Path.GetPathRoot(InternalModule.IncludeList[0].LatestDestPath)))
                                         {
                                             Deleted = true;
                                             UpdateStatus(1, MethodInfo.GetCurrentMethod().Name, "Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3), Status.Error, 4048, null);

@@ -133,7 +133,7 @@ namespace Wormhole.ServiceEngine
             VSSResult = Definitions.VSSResult.NoAttemptedVss;
             VSSPath = new List<string>();
 
-            ClosedFileName = "";
+            ClosedFileName = XMLMasterFile.GetMasterPath() + "\\" + InternalModule.ModuleName + "_closed.dat";
 
             AbortCheck = false;
             AbortSnapshot = false;
@@ -190,7 +190,7 @@ namespace Wormhole.ServiceEngine
             {
                 // The first three characters are taken as a drive root such as "D:\". IncludeList
                 // must be non-empty and the path at least three characters long.
-                return Directory.Exists(this.InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3));
+                return Directory.Exists(Path.GetPathRoot(this.InternalModule.IncludeList[0].LatestDestPath));
             }
         }
 

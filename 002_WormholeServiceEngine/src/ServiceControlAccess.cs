@@ -1,10 +1,6 @@
 #region Using directives
 using System;
 using System.ServiceProcess;
-using OopsBackup.Common.OopsBackupConfiguration;
-using Wormhole.Common.OopsBackupConfiguration;
-using OopsBackup.Common.Logging;
-using OopsBackup.Common;
 
 #endregion
 

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Reflection;
 
 using Wormhole.Common;
-using Wormhole.Common.Definitions;
+using static Wormhole.Common.Definitions;
 using Wormhole.Manager.Common.Controls;
 using Wormhole.UICommon;
 using WormholeManager;

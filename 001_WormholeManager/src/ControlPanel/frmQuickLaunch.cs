@@ -10,7 +10,7 @@ using System.Threading;
 
 using Wormhole.UICommon;
 using Wormhole.Common;
-using Wormhole.Common.Definitions;
+using static Wormhole.Common.Definitions;
 using Wormhole.SystemController;
 
 namespace Wormhole.Manager.ControlPanel

@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Forms;
 using Wormhole.Common;
 using Wormhole.Manager.Common;
-using Wormhole.Manager.Helpers;
 using Wormhole.UICommon;
 
 namespace Wormhole.Manager.SetupWizard

@@ -1,5 +1,5 @@
 using Wormhole.Common;
-using Wormhole.Common.Definitions;
+using static Wormhole.Common.Definitions;
 using Wormhole.UICommon;
 using System;
 using System.Collections.Generic;
