@@ -25,11 +25,11 @@ namespace Wormhole.Common
         #region Paths
 
         /// <summary>
-        /// Appends '\' unless the path already ends with a slash.
+        /// Appends '\' ('/' to a path written only with '/') unless the path already ends with a slash.
         /// </summary>
         public static string AddFinalSlashToPath(string Path)
         {
-            return Path.EndsWith("\\") || Path.EndsWith("/") ? Path : Path + "\\";
+            return Path.EndsWith("\\") || Path.EndsWith("/") ? Path : Path + (Path.IndexOf('\\') < 0 && Path.IndexOf('/') >= 0 ? "/" : "\\");
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace Wormhole.Tests
         public static readonly string Dest = Root + "/dest";
         public readonly Engine Engine = new Engine();
 
-        public EngineHarness(string MirrorFolder = "")
+        public EngineHarness(string MirrorFolder = "", Lannoto.MailNotification.XMLNotificationSettings Mail = null)
         {
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
             if (Directory.Exists(XMLMasterFile.GetMasterPath())) Directory.Delete(XMLMasterFile.GetMasterPath(), true);
@@ -43,6 +43,10 @@ namespace Wormhole.Tests
             module.IncludeList.Add(new XMLInclude { Path = SourceB });
             master.ModuleList.Add(module);
             XMLMasterFile.SetDocument(ref master);
+            if (Mail != null)
+            {
+                Lannoto.MailNotification.XMLNotificationSettings.Serialize(Mail, Path.Combine(XMLMasterFile.GetMasterPath(), "MailNotification", "XMLMailNotificationSettings.dat"));
+            }
             Call("OnStart", new object[] { new string[0] });
         }
 

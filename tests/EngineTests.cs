@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Wormhole.Common;
+using Wormhole.ServiceEngine;
 using Xunit;
 
 namespace Wormhole.Tests
@@ -34,6 +35,97 @@ namespace Wormhole.Tests
                 Assert.False(File.Exists(h.Latest + "/sub/b.txt"));
                 string history = h.Latest.Replace("Latest", "History");
                 Assert.Contains(Directory.GetFiles(history, "*", SearchOption.AllDirectories), f => Path.GetFileName(f).StartsWith("a.txt-"));
+            }
+        }
+
+        /// <summary>
+        /// A first backup, a change of a.txt, and a second backup; returns the time of the first.
+        /// </summary>
+        private static DateTime TwoSnapshots(EngineHarness h)
+        {
+            h.Backup();
+            DateTime first = h.Results().Last().SnapshotTime;
+            File.WriteAllText(EngineHarness.SourceA + "/a.txt", "version 2");
+            Thread.Sleep(1500);
+            h.Backup();
+            Assert.Equal(2, h.Results().Count);
+            return first;
+        }
+
+        [Fact]
+        public void FileAndFolderAreRestoredFromAnOlderSnapshot()
+        {
+            using (EngineHarness h = new EngineHarness())
+            {
+                DateTime first = TwoSnapshots(h);
+                string target = EngineHarness.Root + "/restored";
+                Directory.CreateDirectory(target);
+                h.Module.QueueRestore(first, EngineHarness.SourceA + "/a.txt", true, target, true, false);
+                h.Module.QueueRestore(first, EngineHarness.SourceA, false, target + "/docs", true, false);
+                h.Module.Activate(Definitions.ModuleActions.Restore);
+                for (int i = 0; i < 120 && h.Module.DoRestoreNow; i++) Thread.Sleep(250);
+                Assert.Equal("version 1", File.ReadAllText(target + "/a.txt"));
+                Assert.Equal("version 1", File.ReadAllText(target + "/docs/a.txt"));
+                Assert.Equal("bee", File.ReadAllText(target + "/docs/sub/b.txt"));
+
+                File.Delete(EngineHarness.SourceA + "/a.txt");
+                h.Module.QueueRestore(DateTime.MinValue, EngineHarness.SourceA + "/a.txt", true, EngineHarness.SourceA, true, false);
+                h.Module.Activate(Definitions.ModuleActions.Restore);
+                for (int i = 0; i < 120 && h.Module.DoRestoreNow; i++) Thread.Sleep(250);
+                Assert.Equal("version 2", File.ReadAllText(EngineHarness.SourceA + "/a.txt"));
+            }
+        }
+
+        [Fact]
+        public void SnapshotIsDeletedUndeletedAndItsHistoryMaintainedAway()
+        {
+            using (EngineHarness h = new EngineHarness())
+            {
+                DateTime first = TwoSnapshots(h);
+                Maintenance maintenance = h.Field<Maintenance>(h.Engine, "EngineMaintenance");
+                string history = h.Latest.Replace("Latest", "History");
+                Assert.Equal(Definitions.ReturnResult.Success, maintenance.DeleteSnapshot("Documents", first));
+                Assert.True(h.Results().First().Deleted);
+                Assert.Equal(Definitions.ReturnResult.Success, maintenance.UndeleteSnapshots("Documents"));
+                Assert.False(h.Results().First().Deleted);
+
+                maintenance.DeleteSnapshot("Documents", first);
+                maintenance.ForceMaintenance = true;
+                Assert.True(maintenance.DoMaintenance(DateTime.Now));
+                Assert.DoesNotContain(Directory.GetFiles(history, "*", SearchOption.AllDirectories), f => Path.GetFileName(f).StartsWith("a.txt-"));
+                Assert.True(h.Results().First().Maintained);
+            }
+        }
+
+        [Fact]
+        public void BackupsAreMirroredToTheSecondDrive()
+        {
+            string mirror = "/tmp/wh-mirror";
+            if (Directory.Exists(mirror)) Directory.Delete(mirror, true);
+            Directory.CreateDirectory(mirror);
+            using (EngineHarness h = new EngineHarness(mirror))
+            {
+                h.Backup();
+                Assert.True((bool)h.Call("StartMirror"));
+                Thread.Sleep(500);
+                for (int i = 0; i < 120 && h.Field<bool>(h.Engine, "Mirroring"); i++) Thread.Sleep(250);
+                Assert.Contains(Directory.GetFiles(mirror, "a.txt", SearchOption.AllDirectories), f => File.ReadAllText(f) == "version 1");
+                XMLSyncCollection log;
+                XMLSyncLog.GetDocument(out log);
+                Assert.Equal(Definitions.OperationResults.Success, log.ResultsList.Last().SyncResult);
+            }
+        }
+
+        [Fact]
+        public void BackupResultIsMailed()
+        {
+            // An earlier test's mail starts the library's 5-minute wait between mails.
+            typeof(Lannoto.MailNotification.MailNotificationEngine).GetField("lastEmailSent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            using (SmtpServer server = new SmtpServer())
+            using (EngineHarness h = new EngineHarness("", MailNotificationTests.Settings()))
+            {
+                h.Backup();
+                Assert.True(server.WaitFor("First Backup", 40));
             }
         }
 

@@ -11,7 +11,7 @@ namespace Wormhole.Tests
     [Collection("master folder")]
     public class MailNotificationTests
     {
-        private static XMLNotificationSettings Settings()
+        internal static XMLNotificationSettings Settings()
         {
             XMLNotificationSettings s = new XMLNotificationSettings();
             s.SmtpServer = "127.0.0.1";

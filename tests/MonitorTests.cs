@@ -29,6 +29,9 @@ namespace Wormhole.Tests
             File.WriteAllText(marker, "");
             Check();
             Assert.False(File.Exists(marker));
+            string pid = File.ReadAllText(lockFile).Trim();
+            Assert.True(Directory.Exists("/proc/" + pid));
+            System.Diagnostics.Process.GetProcessById(int.Parse(pid)).Kill();
         }
     }
 }

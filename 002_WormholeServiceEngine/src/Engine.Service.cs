@@ -205,7 +205,7 @@ namespace Wormhole.ServiceEngine
                 {
                     if (ModuleManagerList[i].DoBackupNow)
                     {
-                        RunSnapshot(i, Now);
+                        RunSnapshot(i, Now.AddTicks(-(Now.Ticks % TimeSpan.TicksPerSecond)));
                     }
                     if (ModuleManagerList[i].DoRestoreNow)
                     {
@@ -277,6 +277,10 @@ namespace Wormhole.ServiceEngine
             if (Result != null)
             {
                 MailNotificationEngine.QueueNotification(new List<XMLResults>() { Result });
+                if (Result.SnapshotResult == Definitions.OperationResults.Successful)
+                {
+                    EngineMaintenance.TrimSnapshots(mm.InternalModule.ModuleName);
+                }
             }
             FTRACE("Snapshot of " + mm.InternalModule.ModuleName + " ended: " + (Result == null ? "" : Result.SnapshotResult.ToString()));
             CheckCachedXMLMaster();
