@@ -19,7 +19,7 @@ namespace Wormhole.Tests
         public static readonly string Dest = Root + "/dest";
         public readonly Engine Engine = new Engine();
 
-        public EngineHarness(string MirrorFolder = "", Lannoto.MailNotification.XMLNotificationSettings Mail = null)
+        public EngineHarness(string MirrorFolder = "", Lannoto.MailNotification.XMLNotificationSettings Mail = null, int ReverseDeltaMB = -1)
         {
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
             if (Directory.Exists(XMLMasterFile.GetMasterPath())) Directory.Delete(XMLMasterFile.GetMasterPath(), true);
@@ -39,6 +39,7 @@ namespace Wormhole.Tests
             XMLModule module = new XMLModule();
             module.ModuleName = "Documents";
             module.Frequency = Definitions.Frequencies.None;
+            module.Details.ReverseDelta = ReverseDeltaMB;
             module.IncludeList.Add(new XMLInclude { Path = SourceA });
             module.IncludeList.Add(new XMLInclude { Path = SourceB });
             master.ModuleList.Add(module);

@@ -77,6 +77,33 @@ namespace Wormhole.Tests
         }
 
         [Fact]
+        public void LargeFileKeepsItsOldVersionAsAReverseDelta()
+        {
+            using (EngineHarness h = new EngineHarness("", null, 0))
+            {
+                byte[] data = new byte[300000];
+                new Random(1).NextBytes(data);
+                File.WriteAllBytes(EngineHarness.SourceA + "/big.bin", data);
+                h.Backup();
+                DateTime first = h.Results().Last().SnapshotTime;
+                byte[] changed = (byte[])data.Clone();
+                changed[1000] ^= 0xFF;
+                File.WriteAllBytes(EngineHarness.SourceA + "/big.bin", changed);
+                Thread.Sleep(1500);
+                h.Backup();
+                string[] deltas = Directory.GetFiles(h.Latest.Replace("Latest", "History"), "big.bin-*.dlt");
+                Assert.Single(deltas);
+                Assert.True(new FileInfo(deltas[0]).Length < 20000);
+                string target = EngineHarness.Root + "/restored";
+                Directory.CreateDirectory(target);
+                h.Module.QueueRestore(first, EngineHarness.SourceA + "/big.bin", true, target, true, false);
+                h.Module.Activate(Definitions.ModuleActions.Restore);
+                for (int i = 0; i < 120 && h.Module.DoRestoreNow; i++) Thread.Sleep(250);
+                Assert.Equal(data, File.ReadAllBytes(target + "/big.bin"));
+            }
+        }
+
+        [Fact]
         public void SnapshotIsDeletedUndeletedAndItsHistoryMaintainedAway()
         {
             using (EngineHarness h = new EngineHarness())
