@@ -104,7 +104,7 @@ namespace Wormhole.Common
         /// <summary>
         /// Licence kind; the manager compares it as an int with its own VersionType.
         /// </summary>
-        public enum Version { Evaluation = 0, Regular = 1 }
+        public enum Version { Regular = 0, Evaluation = 1 }
     }
 
     public enum StatusType { Error = 1, Warning = 1, Information = 2 }

@@ -20,5 +20,17 @@ namespace Wormhole.Common
         public const string WORMHOLE_SUBDIR = "WormholeMaster";
         /// <summary>root folder of the backups on a destination drive</summary>
         public const string ROOT_DEST = "WormholeBackups";
+
+        /// <summary>the icon of the product's windows (a blank placeholder)</summary>
+        public static System.Drawing.Icon ProductIcon
+        {
+            get { return new System.Drawing.Icon(typeof(ProductBrandManager).Assembly.GetManifestResourceStream("Wormhole.Common.Resources.ProductIcon.ico")); }
+        }
+
+        /// <summary>the product's logo for dark backgrounds (a blank placeholder)</summary>
+        public static System.Drawing.Image ProductLogo_DarkBackground
+        {
+            get { return System.Drawing.Image.FromStream(typeof(ProductBrandManager).Assembly.GetManifestResourceStream("Wormhole.Common.Resources.ProductLogo_DarkBackground.png")); }
+        }
     }
 }

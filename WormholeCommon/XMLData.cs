@@ -476,4 +476,12 @@ namespace Wormhole.Common
             return XMLCredentialManagerEntry.EncryptPassword(Password);
         }
     }
+
+    /// <summary>
+    /// A licence key of the product. The manager holds none.
+    /// </summary>
+    [Serializable]
+    public class XMLLicenseKey
+    {
+    }
 }

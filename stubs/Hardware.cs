@@ -103,11 +103,11 @@ namespace Wormhole.Common
         public static class Pathing
         {
             /// <summary>
-            /// The network path behind a mapped drive; a drive that is not mapped answers itself.
+            /// The network path behind a mapped drive; no drive is mapped here, so its DeviceID.
             /// </summary>
-            public static string GetUNCPath(string Drive)
+            public static string GetUNCPath(LogicalDrive Drive)
             {
-                return Drive;
+                return Drive.DeviceID;
             }
         }
     }

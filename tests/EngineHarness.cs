@@ -17,7 +17,7 @@ namespace Wormhole.Tests
         public static readonly string SourceA = Root + "/src/docs";
         public static readonly string SourceB = Root + "/src/notes";
         public static readonly string Dest = Root + "/dest";
-        public readonly Engine Engine = new Engine();
+        public Engine Engine = new Engine();
 
         public EngineHarness(string MirrorFolder = "", Lannoto.MailNotification.XMLNotificationSettings Mail = null, int ReverseDeltaMB = -1)
         {
@@ -48,6 +48,16 @@ namespace Wormhole.Tests
             {
                 Lannoto.MailNotification.XMLNotificationSettings.Serialize(Mail, Path.Combine(XMLMasterFile.GetMasterPath(), "MailNotification", "XMLMailNotificationSettings.dat"));
             }
+            Call("OnStart", new object[] { new string[0] });
+        }
+
+        /// <summary>
+        /// Stops the engine and starts a new one on the same master folder, as after a reboot.
+        /// </summary>
+        public void Restart()
+        {
+            Call("OnStop");
+            Engine = new Engine();
             Call("OnStart", new object[] { new string[0] });
         }
 

@@ -157,6 +157,32 @@ namespace Wormhole.Tests
         }
 
         [Fact]
+        public void StartRollsBackASnapshotThatACrashLeftHalfDone()
+        {
+            using (EngineHarness h = new EngineHarness())
+            {
+                h.Backup();
+                string copied = h.Latest + "/half";
+                Directory.CreateDirectory(copied);
+                File.WriteAllText(copied + "/x.txt", "copied before the crash");
+                string upper = XMLFileUtilities.GetUpperDestPath(h.Module.InternalModule.IncludeList[0], false);
+                string trace = upper.Substring(0, upper.LastIndexOf('\\')) + "\\" + ProductBrandManager.WORMHOLE_SUBDIR + "\\"
+                    + Wormhole.Common.Properties.FileNames.Default.RECOVERY_DATA + "\\Documents\\" + Wormhole.Common.Properties.FileNames.Default.FILE_CONSISTENCY;
+                XMLConsistencyTrace consistency = new XMLConsistencyTrace();
+                consistency.SnapshotTime = DateTime.Now;
+                consistency.ConsEntries.Add(new XMLConsistencyEntry(Definitions.ConsistencyTrace.CREATED, copied, "", new System.Collections.Generic.List<string>(), DateTime.MinValue));
+                string error;
+                XMLConsistencyFile.SetDocument(ref consistency, trace, out error);
+
+                h.Restart();
+                for (int i = 0; i < 60 && File.Exists(trace); i++) Thread.Sleep(250);
+                Assert.False(Directory.Exists(copied));
+                Assert.False(File.Exists(trace));
+                Assert.Equal(Definitions.OperationResults.Unsuccessful, h.Results().Last().SnapshotResult);
+            }
+        }
+
+        [Fact]
         public void UnhandledCrashLeavesTheMarkerForTheMonitor()
         {
             using (EngineHarness h = new EngineHarness())

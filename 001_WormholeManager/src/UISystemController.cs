@@ -216,5 +216,15 @@ namespace Wormhole.Manager
       get { return UISystemController.controlPanelMode; }
       set { UISystemController.controlPanelMode = value; }
     }
+
+    /// <summary>
+    /// The folder the restore browser opens at.
+    /// </summary>
+    public static string StartupPath { get; set; }
+
+    /// <summary>
+    /// The snapshot the restore browser shows.
+    /// </summary>
+    public static XMLResults ActiveSnapshot { get; set; }
   }
 }

@@ -96,14 +96,25 @@ namespace Wormhole.ServiceEngine
             {
                 xMaster = new XMLMaster();
             }
+            // The backups' place must be known before a half-done snapshot can be rolled back.
+            bool Detached = XMLFileUtilities.GetAttachedDrive(ref xMaster, out DestDrive, true);
             foreach (XMLModule Module in xMaster.ModuleList)
             {
+                foreach (XMLInclude Include in Module.IncludeList)
+                {
+                    if (!Detached && Include.LatestDestPath == "")
+                    {
+                        Include.LatestDestPath = XMLFileUtilities.GetLatestDestPath(ref xMaster, Module.ModuleName, Include, ref DestDrive, Module.SpecialFolder);
+                    }
+                }
                 StartModule(Module);
+            Wormhole.Interface.ServiceControlAccessHost.Start(new ServiceControlAccess(this));
             }
             EngineMaintenance = new Maintenance(xMaster, ref WriteToLogLock, ref ErrorLog, CredentialsList);
             MailNotificationEngine.InitializeLogFile();
             MailNotificationEngine.EnableNotifications();
             MailNotificationEngine.EmailSentEvent += new EmailSentEventHandler(MailEngine_EmailSentEvent);
+            Wormhole.Interface.ServiceControlAccessHost.Stop();
             JobTimer = new System.Timers.Timer(5000);
             JobTimer.Elapsed += new System.Timers.ElapsedEventHandler(JobTimer_Elapsed);
             JobTimer.Start();
@@ -355,6 +366,10 @@ namespace Wormhole.ServiceEngine
                 return;
             }
             string Module = ModuleIndex < 0 || ModuleIndex >= ModuleManagerList.Count ? "Engine" : ModuleManagerList[ModuleIndex].InternalModule.ModuleName;
+            if (Module == "Engine" && Severity == (int)Definitions.Errors.WARN)
+            {
+                EngineMessageCount++;
+            }
             lock (WriteToLogLock)
             {
                 try

@@ -114,6 +114,12 @@ namespace Wormhole.Interface
         /// Stops a running maintenance.
         /// </summary>
         void CancelMaintenance();
+
+        /// <summary>
+        /// Makes a drive, or the network path UNCPath when Drive is null, the backup destination,
+        /// with DestinationFolder under its root.
+        /// </summary>
+        Definitions.ReturnResult SetChosenDrive(LogicalDrive Drive, string UNCPath, string DestinationFolder, out string Message);
     }
 
     /// <summary>

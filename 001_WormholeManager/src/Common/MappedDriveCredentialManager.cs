@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Wormhole.Common;
-using Wormhole.Common.Hardware;
+using static Wormhole.Common.Hardware;
 using Wormhole.Manager.Common.Controls;
 using Wormhole.SystemController;
 using Wormhole.UICommon;

@@ -899,6 +899,14 @@ namespace Wormhole.SystemController
         }
 
         /// <summary>
+        /// Makes a drive, or the network path UNCPath when Drive is null, the backup destination.
+        /// </summary>
+        public ReturnResult SetChosenDrive(LogicalDrive Drive, string UNCPath, string DestinationFolder, out MessageEventArgs Message)
+        {
+            return Send((IServiceControlAccess e, out string t) => e.SetChosenDrive(Drive, UNCPath, DestinationFolder, out t), ReturnResult.Failure, out Message);
+        }
+
+        /// <summary>
         /// Sets the second drive, or removes it with ("", null, "", 0, 0, 0); Error on failure.
         /// </summary>
         public ReturnResult ModifyRedundancyDetails(string DeviceName, LogicalDrive Drive, string CustomRoot, int Hour, int Minute, int Retry, out MessageEventArgs Message)
