@@ -25,14 +25,18 @@ namespace Wormhole.Tests
                 File.WriteAllText(EngineHarness.SourceA + "/a.txt", "version 2");
                 File.WriteAllText(EngineHarness.SourceA + "/new.txt", "new");
                 File.Delete(EngineHarness.SourceA + "/sub/b.txt");
+                File.Move(EngineHarness.SourceB + "/c.txt", EngineHarness.SourceB + "/d.txt");
                 Thread.Sleep(1500);
-                Assert.True(h.Module.ChangeCount >= 3);
+                Assert.True(h.Module.ChangeCount >= 4);
                 h.Backup();
                 Assert.Equal(2, h.Results().Count);
                 Assert.Equal(Definitions.OperationResults.Success, h.Results().Last().SnapshotResult);
                 Assert.Equal("version 2", File.ReadAllText(h.Latest + "/a.txt"));
                 Assert.True(File.Exists(h.Latest + "/new.txt"));
                 Assert.False(File.Exists(h.Latest + "/sub/b.txt"));
+                string latestB = h.Module.InternalModule.IncludeList[1].LatestDestPath + EngineHarness.SourceB;
+                Assert.Equal("sea", File.ReadAllText(latestB + "/d.txt"));
+                Assert.False(File.Exists(latestB + "/c.txt"));
                 string history = h.Latest.Replace("Latest", "History");
                 Assert.Contains(Directory.GetFiles(history, "*", SearchOption.AllDirectories), f => Path.GetFileName(f).StartsWith("a.txt-"));
             }
