@@ -108,22 +108,22 @@ namespace Wormhole.ServiceEngine
                     }
                 }
                 StartModule(Module);
-            Wormhole.Interface.ServiceControlAccessHost.Start(new ServiceControlAccess(this));
             }
             EngineMaintenance = new Maintenance(xMaster, ref WriteToLogLock, ref ErrorLog, CredentialsList);
             MailNotificationEngine.InitializeLogFile();
             MailNotificationEngine.EnableNotifications();
             MailNotificationEngine.EmailSentEvent += new EmailSentEventHandler(MailEngine_EmailSentEvent);
-            Wormhole.Interface.ServiceControlAccessHost.Stop();
             JobTimer = new System.Timers.Timer(5000);
             JobTimer.Elapsed += new System.Timers.ElapsedEventHandler(JobTimer_Elapsed);
             JobTimer.Start();
+            Wormhole.Interface.ServiceControlAccessHost.Start(new ServiceControlAccess(this));
             FTRACE("Engine started with " + ModuleManagerList.Count.ToString() + " modules");
         }
 
         protected override void OnStop()
         {
             FTRACE("Engine stopping");
+            Wormhole.Interface.ServiceControlAccessHost.Stop();
             JobTimer.Stop();
             AbortMirroring = true;
             EngineMaintenance.AbortMaintenance = true;

@@ -8,7 +8,8 @@ namespace Wormhole.Manager.ControlPanel
 {
     /// <summary>
     /// The control panel: the tool strip on top, and below it either the menu with the screen of
-    /// the active menu item (Manager mode) or the list of backed-up folders (Browser mode).
+    /// the active menu item (Manager mode) or the list of backed-up folders and the restore
+    /// browser (Browser mode).
     /// </summary>
     public class frmControlPanel : Form
     {
@@ -19,6 +20,7 @@ namespace Wormhole.Manager.ControlPanel
         private BackupDeviceControl backupDeviceControl;
         private Panel pnlMain;
         private BackupFoldersReviewPanel backupFoldersReviewPanel;
+        private Wormhole.Manager.Common.Views.BrowserView browserView;
         private Timer tmrPoll;
 
         /// <summary>
@@ -64,6 +66,8 @@ namespace Wormhole.Manager.ControlPanel
             {
                 pnlMenu.Visible = false;
                 backupFoldersReviewPanel.LoadModules();
+                browserView.LoadSnapshot();
+                pnlMain.Controls.Add(browserView);
                 pnlMain.Controls.Add(backupFoldersReviewPanel);
             }
             else
@@ -198,6 +202,7 @@ namespace Wormhole.Manager.ControlPanel
             this.backupDeviceControl = new BackupDeviceControl();
             this.pnlMain = new Panel();
             this.backupFoldersReviewPanel = new BackupFoldersReviewPanel();
+            this.browserView = new Wormhole.Manager.Common.Views.BrowserView();
             this.tmrPoll = new Timer(this.components);
             this.pnlMenu.SuspendLayout();
             this.SuspendLayout();
@@ -236,8 +241,14 @@ namespace Wormhole.Manager.ControlPanel
             // 
             // backupFoldersReviewPanel
             // 
-            this.backupFoldersReviewPanel.Dock = DockStyle.Fill;
+            this.backupFoldersReviewPanel.Dock = DockStyle.Left;
             this.backupFoldersReviewPanel.Name = "backupFoldersReviewPanel";
+            this.backupFoldersReviewPanel.Width = 300;
+            // 
+            // browserView
+            // 
+            this.browserView.Dock = DockStyle.Fill;
+            this.browserView.Name = "browserView";
             // 
             // tmrPoll
             // 

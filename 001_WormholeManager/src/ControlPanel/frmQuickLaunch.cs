@@ -660,7 +660,7 @@ namespace Wormhole.Manager.ControlPanel
                     String sFileName;
                     foreach (String file in files)
                     {
-                        sFileName = file.Substring(file.LastIndexOf(@"\") + 1);
+                        sFileName = Path.GetFileName(file);
 
                         // The match is a case-insensitive substring test. Files whose names start
                         // with ALTDATA.DAT or end in .CSDSIG are never reported.

@@ -123,8 +123,8 @@ namespace Wormhole.Manager.ControlPanel
                 sRealHistoryPath = SystemController.SystemController.Instance.GetGlobalDestinationPath(SystemController.SystemController.Instance.GetUNCPath(), SystemController.SystemController.Instance.GetProcessID(), SystemController.SystemController.Instance.GetProcessName(), SystemController.SystemController.Instance.GetDestinationFolder());
                 sRealHistoryPath = sRealHistoryPath + @"\" + resObject.XModule.ModuleName + @"\" + FileNames.Default.HISTORY_DIR;
 
-                sFPath = sFPath.Replace(sRealBackupPath, "");
-                sFPath = sFPath.Replace(sRealHistoryPath, "");
+                sFPath = sFPath.Replace(Path.GetFullPath(sRealBackupPath), "");
+                sFPath = sFPath.Replace(Path.GetFullPath(sRealHistoryPath), "");
 
                 // With the leading separator gone, a drive letter sits at index 0, so the next
                 // check sees "\" at index 1. For example, "C\Docs\a.txt" becomes "C:\Docs\a.txt".
@@ -332,9 +332,9 @@ namespace Wormhole.Manager.ControlPanel
             {
                 ResultObject result = (ResultObject)lstResults.SelectedItems[0].Tag;
                 string f = result.OriginalPath;
-                // OriginalPath must contain a backslash, or LastIndexOf returns -1 and Substring
-                // throws. For example, "C:\Docs\a.txt" gives "C:\Docs".
-                string futurepath = f.Substring(0, f.LastIndexOf("\\"));
+                // OriginalPath must contain a separator, or LastIndexOfAny returns -1 and
+                // Substring throws. For example, "C:\Docs\a.txt" gives "C:\Docs".
+                string futurepath = f.Substring(0, f.LastIndexOfAny(new char[] { '\\', '/' }));
 
                 UISystemController.StartupPath = futurepath;
 

@@ -14,7 +14,7 @@ namespace Wormhole.Manager.TestHarness
         /// </summary>
         private Modes mode;
         private DateTime? snapshot = null;
-        private string sourcePath= "C:\\";
+        private string sourcePath= System.IO.Path.GetPathRoot(Environment.CurrentDirectory);
         private string destPath = "";
         private enum Modes { Now, Latest, History }
 
@@ -384,9 +384,9 @@ namespace Wormhole.Manager.TestHarness
 
         private void btnBack_Click(object sender, EventArgs e)
         {
-            // Cuts at the last backslash. C:\docs becomes C:, and the backslash is added back to
+            // Cuts at the last separator. C:\docs becomes C:, and the backslash is added back to
             // give C:\, so Back at the root stays at C:\.
-            sourcePath = sourcePath.Substring(0, sourcePath.LastIndexOf("\\"));
+            sourcePath = sourcePath.Substring(0, sourcePath.LastIndexOfAny(new char[] { '\\', '/' }));
             if (sourcePath.IndexOf("\\") == -1)
                 sourcePath += "\\";
             LoadLocation();
