@@ -49,6 +49,55 @@ namespace Wormhole.Common
             MetaDataEntry change;
             return LastChange(Time, out change) && change != MetaDataEntry.MowFileFolder && change != MetaDataEntry.Excluded;
         }
+
+        /// <summary>
+        /// Whether an item was backed up at the snapshot of Time. The journal's last change up to
+        /// then decides; with only later changes, the item existed then unless the first of them
+        /// copied it in without an older version kept in history (it was new then); with no
+        /// journal, what latest or history holds exists since the first backup.
+        /// </summary>
+        public static bool InSnapshot(XMLMetaDataItem Entry, DateTime Time, bool InLatest, List<DateTime> Versions)
+        {
+            DateTime next = DateTime.MaxValue;
+            if (Entry != null)
+            {
+                MetaDataEntry last = MetaDataEntry.Excluded;
+                bool found = false;
+                foreach (KeyValuePair<DateTime, MetaDataEntry> change in Entry.Changes)
+                {
+                    if (change.Key > Time)
+                    {
+                        if (!found && change.Value != MetaDataEntry.CopyMetaData)
+                        {
+                            return true;
+                        }
+                        next = change.Key;
+                        break;
+                    }
+                    last = change.Value;
+                    found = true;
+                }
+                if (found)
+                {
+                    return last != MetaDataEntry.MowFileFolder && last != MetaDataEntry.Excluded;
+                }
+            }
+            if (next == DateTime.MaxValue && InLatest)
+            {
+                return true;
+            }
+            if (Versions != null)
+            {
+                foreach (DateTime stamp in Versions)
+                {
+                    if (stamp >= Time && stamp < next)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
     }
 
     public class XMLMetaDataFile : XMLMetaDataItem

@@ -26,6 +26,8 @@ namespace Wormhole.Tests
                 File.WriteAllText(EngineHarness.SourceA + "/new.txt", "new");
                 File.Delete(EngineHarness.SourceA + "/sub/b.txt");
                 File.Move(EngineHarness.SourceB + "/c.txt", EngineHarness.SourceB + "/d.txt");
+                Directory.CreateDirectory(EngineHarness.SourceA + "/newdir");
+                File.WriteAllText(EngineHarness.SourceA + "/newdir/n.txt", "in a new folder");
                 Thread.Sleep(1500);
                 Assert.True(h.Module.ChangeCount >= 4);
                 h.Backup();
@@ -33,6 +35,7 @@ namespace Wormhole.Tests
                 Assert.Equal(Definitions.OperationResults.Success, h.Results().Last().SnapshotResult);
                 Assert.Equal("version 2", File.ReadAllText(h.Latest + "/a.txt"));
                 Assert.True(File.Exists(h.Latest + "/new.txt"));
+                Assert.Equal("in a new folder", File.ReadAllText(h.Latest + "/newdir/n.txt"));
                 Assert.False(File.Exists(h.Latest + "/sub/b.txt"));
                 string latestB = h.Module.InternalModule.IncludeList[1].LatestDestPath + EngineHarness.SourceB;
                 Assert.Equal("sea", File.ReadAllText(latestB + "/d.txt"));
@@ -50,6 +53,7 @@ namespace Wormhole.Tests
             h.Backup();
             DateTime first = h.Results().Last().SnapshotTime;
             File.WriteAllText(EngineHarness.SourceA + "/a.txt", "version 2");
+            File.WriteAllText(EngineHarness.SourceA + "/later.txt", "new after the first");
             Thread.Sleep(1500);
             h.Backup();
             Assert.Equal(2, h.Results().Count);
@@ -71,6 +75,7 @@ namespace Wormhole.Tests
                 Assert.Equal("version 1", File.ReadAllText(target + "/a.txt"));
                 Assert.Equal("version 1", File.ReadAllText(target + "/docs/a.txt"));
                 Assert.Equal("bee", File.ReadAllText(target + "/docs/sub/b.txt"));
+                Assert.False(File.Exists(target + "/docs/later.txt"));
 
                 File.Delete(EngineHarness.SourceA + "/a.txt");
                 h.Module.QueueRestore(DateTime.MinValue, EngineHarness.SourceA + "/a.txt", true, EngineHarness.SourceA, true, false);

@@ -97,8 +97,8 @@ namespace Wormhole.ServiceEngine
                     {
                         // Drops everything up to and including the first backslash, which is the
                         // drive part. Example: "C:\Data\a.txt" becomes "Data\a.txt", appended to
-                        // the include's latest path.
-                        NewLatestDestMain = WhCopyUtilities.AddFinalSlashToPath(NewLatestDestMain) + entry.Key.Substring(entry.Key.IndexOf('\\') + 1);
+                        // the include's latest path. A path with no drive part ("/data/dir\") stays whole.
+                        NewLatestDestMain = WhCopyUtilities.AddFinalSlashToPath(NewLatestDestMain) + entry.Key.Substring(entry.Key.IndexOf('\\') < entry.Key.Length - 1 ? entry.Key.IndexOf('\\') + 1 : 0);
 
                         // The history location is the latest path with its root swapped. This only
                         // works when PurePathToLatest appears verbatim, including case, in the
@@ -145,7 +145,7 @@ namespace Wormhole.ServiceEngine
                                     // For a rename, NewLatestDestGlobal becomes the old name's
                                     // location in latest, and NewLatestDestMain stays the new
                                     // name's location.
-                                    NewLatestDestGlobal = WhCopyUtilities.AddFinalSlashToPath(NewLatestDestGlobal) + entry.Value.OldName.Substring(entry.Value.OldName.IndexOf('\\') + 1);
+                                    NewLatestDestGlobal = WhCopyUtilities.AddFinalSlashToPath(NewLatestDestGlobal) + entry.Value.OldName.Substring(entry.Value.OldName.IndexOf('\\') < entry.Value.OldName.Length - 1 ? entry.Value.OldName.IndexOf('\\') + 1 : 0);
 
                                     NewLatestDestGlobal = WhCopyUtilities.RemoveFinalSlashFromPath(NewLatestDestGlobal);
                                     NewLatestDestMain = WhCopyUtilities.RemoveFinalSlashFromPath(NewLatestDestMain);

@@ -684,10 +684,21 @@ namespace Wormhole.ServiceEngine
                 }
             }
 
+            // The history folder's journal tells the files that came after the snapshot.
+            XMLMetaData Journal = Request.SnapshotTime != DateTime.MinValue && File.Exists(History + "\\altdata.dat") ? new XMLMetaDataManager().Deserialize(History + "\\altdata.dat") : null;
             foreach (string Name in Files.Keys)
             {
                 SortedList<DateTime, string> FileVersions;
                 Versions.TryGetValue(Name, out FileVersions);
+                if (Journal != null)
+                {
+                    XMLMetaDataFile Entry;
+                    Journal.FileDictionary.TryGetValue(Name, out Entry);
+                    if (!XMLMetaDataItem.InSnapshot(Entry, Request.SnapshotTime, File.Exists(Latest + "\\" + Name), FileVersions == null ? null : new List<DateTime>(FileVersions.Keys)))
+                    {
+                        continue;
+                    }
+                }
                 if (Request.OverWrite || !File.Exists(Target + "\\" + Name))
                 {
                     Plan.Add(new KeyValuePair<string, List<string>>(Target + "\\" + Name, VersionChain(Latest + "\\" + Name, FileVersions)));
