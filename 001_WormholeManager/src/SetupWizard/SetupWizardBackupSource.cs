@@ -86,7 +86,7 @@ namespace Wormhole.Manager.SetupWizard
                             if ((userib.FullName == Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)) ||
                                 (userib.FullName == Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) ||
                                 (userib.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)) ||
-                                (userib.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).Substring(0, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).LastIndexOf("\\"))) ||
+                                (userib.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).Substring(0, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).LastIndexOfAny(new char[] { '\\', '/' }))) ||
                                 (userib.Name == ".ssh"))
                             {
                                 item.Checked = false;
@@ -154,6 +154,11 @@ namespace Wormhole.Manager.SetupWizard
 
                 foreach (WhModuleType type in types.ModuleTypes)
                 {
+                    // A special folder this machine does not have resolves to "" and cannot be backed up.
+                    if (type.ModulePath == "")
+                    {
+                        continue;
+                    }
                     XMLModule newModule = new XMLModule();
                     newModule.ModuleName = type.ModuleName;
                     newModule.UseFSWList = false;

@@ -199,6 +199,8 @@ namespace Wormhole.Manager.SetupWizard
                         modules = previous.ModuleList;
                     }
                 }
+                // AddModule starts each module and its first backup; a later Start would cancel that backup.
+                UISystemController.AutoStartNewModuleBackup = true;
                 List<string> names = new List<string>();
                 for (int i = 0; i < modules.Count; i++)
                 {
@@ -211,10 +213,6 @@ namespace Wormhole.Manager.SetupWizard
                     {
                         names.Add(module.ModuleName);
                     }
-                }
-                if (names.Count > 0 && sc.StartModule(names, out message) == Definitions.ReturnResult.FAILURE)
-                {
-                    ShowMessage(message);
                 }
                 DialogResult = names.Count > 0 ? DialogResult.OK : DialogResult.Cancel;
                 Close();

@@ -14,7 +14,7 @@ namespace Wormhole.SystemController
     /// The manager's link to the backup engine. Requests go to the engine's IServiceControlAccess;
     /// when the engine cannot be reached they return the failure value. PollStatus, run by a timer
     /// every 10 seconds and by the forms, compares the engine's state with the previous poll and
-    /// raises the events, on the UI thread once one is known.
+    /// raises the events, on the UI thread that polled last once one is known.
     /// </summary>
     public class SystemController
     {
@@ -106,7 +106,7 @@ namespace Wormhole.SystemController
 
         private void CaptureContext()
         {
-            if (uiContext == null && SynchronizationContext.Current is System.Windows.Forms.WindowsFormsSynchronizationContext)
+            if (SynchronizationContext.Current is System.Windows.Forms.WindowsFormsSynchronizationContext)
             {
                 uiThreadId = Thread.CurrentThread.ManagedThreadId;
                 uiContext = SynchronizationContext.Current;

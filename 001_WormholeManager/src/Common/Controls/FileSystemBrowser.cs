@@ -1356,6 +1356,8 @@ namespace Wormhole.Manager.Common.Controls
             RedrawTreeView();
         }
 
+        private bool parsingChecks = false;
+
         /// <summary>
         /// Every keyboard or mouse toggle on a node with a non-empty path is cancelled at the end
         /// of this handler. The click only edits includeList, excludeList or excludedFilesList, and
@@ -1367,6 +1369,11 @@ namespace Wormhole.Manager.Common.Controls
         /// </summary>
         private void trvFileSystem_BeforeCheck(object sender, TreeViewCancelEventArgs e)
         {
+            // Mono reports the checks that ParsePathList sets from here with the user's action
+            if (parsingChecks)
+            {
+                return;
+            }
             if (e.Node.Tag != null)
             {
                 // get path
@@ -1673,8 +1680,10 @@ namespace Wormhole.Manager.Common.Controls
                         e.Cancel = true;
 
                         // redo checks - have to after
+                        parsingChecks = true;
                         ParsePathList(false);
                         RedrawTreeView();
+                        parsingChecks = false;
                     }
                 }
 
