@@ -216,7 +216,15 @@ namespace Wormhole.ServiceEngine
                 {
                     if (ModuleManagerList[i].DoBackupNow)
                     {
-                        RunSnapshot(i, Now.AddTicks(-(Now.Ticks % TimeSpan.TicksPerSecond)));
+                        try
+                        {
+                            RunSnapshot(i, Now.AddTicks(-(Now.Ticks % TimeSpan.TicksPerSecond)));
+                        }
+                        finally
+                        {
+                            // A backup that could not even start is not asked for again and again.
+                            ModuleManagerList[i].DoBackupNow = false;
+                        }
                     }
                     if (ModuleManagerList[i].DoRestoreNow)
                     {
