@@ -11,8 +11,16 @@ namespace Wormhole.Common
     /// The result of one snapshot of a module.
     /// </summary>
     [Serializable]
-    public class XMLResults
+    public class XMLResults : IComparable<XMLResults>
     {
+        /// <summary>
+        /// Results sort by their snapshot time.
+        /// </summary>
+        public int CompareTo(XMLResults Other)
+        {
+            return SnapshotTime.CompareTo(Other.SnapshotTime);
+        }
+
         public string ModuleName = "";
         public DateTime SnapshotTime;
         public Definitions.OperationResults SnapshotResult;

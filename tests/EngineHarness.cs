@@ -18,9 +18,11 @@ namespace Wormhole.Tests
         public static readonly string SourceB = Root + "/src/notes";
         public static readonly string Dest = Root + "/dest";
         public Engine Engine = new Engine();
+        public readonly string ModuleName;
 
-        public EngineHarness(string MirrorFolder = "", Lannoto.MailNotification.XMLNotificationSettings Mail = null, int ReverseDeltaMB = -1)
+        public EngineHarness(string MirrorFolder = "", Lannoto.MailNotification.XMLNotificationSettings Mail = null, int ReverseDeltaMB = -1, string ModuleName = "Documents")
         {
+            this.ModuleName = ModuleName;
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
             if (Directory.Exists(XMLMasterFile.GetMasterPath())) Directory.Delete(XMLMasterFile.GetMasterPath(), true);
             Directory.CreateDirectory(SourceA + "/sub");
@@ -37,7 +39,7 @@ namespace Wormhole.Tests
             master.rFrequencyHour = -1;
             master.LogTraces = 1;
             XMLModule module = new XMLModule();
-            module.ModuleName = "Documents";
+            module.ModuleName = ModuleName;
             module.Frequency = Definitions.Frequencies.None;
             module.Details.ReverseDelta = ReverseDeltaMB;
             module.IncludeList.Add(new XMLInclude { Path = SourceA });
@@ -99,7 +101,7 @@ namespace Wormhole.Tests
             XMLResultsCollection results = new XMLResultsCollection();
             string file;
             Exception ex;
-            XMLResultsCollectionFile.GetDocument(ref results, "Documents", -1, out file, out ex);
+            XMLResultsCollectionFile.GetDocument(ref results, ModuleName, -1, out file, out ex);
             return results.ResultsList;
         }
 

@@ -379,7 +379,7 @@ namespace Wormhole.ServiceEngine
         /// <summary>
         /// Makes the snapshot's result and errors permanent: the result is added to the results
         /// file with the latest and history totals carried on from the last success, the errors
-        /// go to DATA_DIR\ERROR_DIR\module\module-time.xml. After a success the previous snapshot
+        /// go to the module's errors file (XMLErrorsFile). After a success the previous snapshot
         /// times move on and a postponement ends.
         /// </summary>
         private void WriteResults(ref XMLResults Results, ref XMLErrors Errors, bool FirstTime)
@@ -415,12 +415,7 @@ namespace Wormhole.ServiceEngine
                     LastSnapshotInList = Results.SnapshotTime;
                 }
 
-                string ErrorFolder = XMLMasterFile.GetMasterPath() + "\\" + FileNames.Default.DATA_DIR + "\\" + FileNames.Default.ERROR_DIR + "\\" + InternalModule.ModuleName;
-                Directory.CreateDirectory(ErrorFolder);
-                using (StreamWriter Writer = new StreamWriter(ErrorFolder + "\\" + WhCopyUtilities.AddTimeStamp(InternalModule.ModuleName, "xml", Errors.SnapshotTime)))
-                {
-                    new XmlSerializer(typeof(XMLErrors)).Serialize(Writer, Errors);
-                }
+                XMLErrorsFile.SetDocument(ref Errors, InternalModule.ModuleName);
 
                 if (Results.SnapshotResult == Definitions.OperationResults.Success)
                 {

@@ -380,7 +380,7 @@ namespace Wormhole.ServiceEngine
                 {
                     bool Network = DeviceName.StartsWith("\\\\");
                     Host.xMaster.rDeviceName = DeviceName;
-                    Host.xMaster.rDeviceID = Drive != null ? Drive.DeviceID : Network ? DeviceName : "";
+                    Host.xMaster.rDeviceID = Drive != null ? Drive.DeviceID : DeviceName;
                     Host.xMaster.rUNCPath = Network ? DeviceName : "";
                     Host.xMaster.rDestinationFolder = CustomRoot;
                     return ModifyRedundancyFrequency(Hour, Minute, Retry, out Message);

@@ -245,7 +245,7 @@ namespace Wormhole.Manager.Common.Controls
             this.trvFileSystem.CheckBoxes = true;
             this.trvFileSystem.ContextMenuStrip = this.ctxMain;
             this.trvFileSystem.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.trvFileSystem.DrawMode = System.Windows.Forms.TreeViewDrawMode.OwnerDrawAll;
+            this.trvFileSystem.DrawMode = System.Windows.Forms.TreeViewDrawMode.OwnerDrawText;
             this.trvFileSystem.FullRowSelect = true;
             this.trvFileSystem.HideSelection = false;
             this.trvFileSystem.HotTracking = true;

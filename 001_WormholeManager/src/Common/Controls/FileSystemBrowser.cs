@@ -36,6 +36,7 @@ namespace Wormhole.Manager.Common.Controls
         /// </summary>
         private bool triedRefreshNoTimeout = false;
         private bool showFiles = false;
+        private bool handlingCheck = false;
         #endregion
         
         #region Events
@@ -1356,8 +1357,6 @@ namespace Wormhole.Manager.Common.Controls
             RedrawTreeView();
         }
 
-        private bool parsingChecks = false;
-
         /// <summary>
         /// Every keyboard or mouse toggle on a node with a non-empty path is cancelled at the end
         /// of this handler. The click only edits includeList, excludeList or excludedFilesList, and
@@ -1367,13 +1366,8 @@ namespace Wormhole.Manager.Common.Controls
         /// as in ParsePathList and LoadDirectory, arrive with TreeViewAction.Unknown and pass
         /// through untouched.
         /// </summary>
-        private void trvFileSystem_BeforeCheck(object sender, TreeViewCancelEventArgs e)
+        private void HandleBeforeCheck(object sender, TreeViewCancelEventArgs e)
         {
-            // Mono reports the checks that ParsePathList sets from here with the user's action
-            if (parsingChecks)
-            {
-                return;
-            }
             if (e.Node.Tag != null)
             {
                 // get path
@@ -1680,10 +1674,8 @@ namespace Wormhole.Manager.Common.Controls
                         e.Cancel = true;
 
                         // redo checks - have to after
-                        parsingChecks = true;
                         ParsePathList(false);
                         RedrawTreeView();
-                        parsingChecks = false;
                     }
                 }
 
@@ -1699,6 +1691,27 @@ namespace Wormhole.Manager.Common.Controls
         }
         
         #endregion
+
+        /// <summary>
+        /// Mono hands checks set from code while a click is handled the click's action; they pass
+        /// through untouched here, as they do on Windows.
+        /// </summary>
+        private void trvFileSystem_BeforeCheck(object sender, TreeViewCancelEventArgs e)
+        {
+            if (handlingCheck)
+            {
+                return;
+            }
+            handlingCheck = true;
+            try
+            {
+                HandleBeforeCheck(sender, e);
+            }
+            finally
+            {
+                handlingCheck = false;
+            }
+        }
 
         /// <summary>
         /// The menu depends on the node. My Computer (image 4) offers only the drive refresh. A

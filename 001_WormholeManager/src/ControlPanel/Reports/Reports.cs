@@ -77,13 +77,17 @@ namespace Wormhole.Manager.ControlPanel
         }
 
         /// <summary>
-        /// Resizes the columns to their contents after a refill.
+        /// Resizes the columns to their contents after a refill, never narrower than their headers.
         /// </summary>
         protected void FitColumns()
         {
             if (lstReport.Items.Count > 0)
             {
                 lstReport.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
+            }
+            foreach (ColumnHeader column in lstReport.Columns)
+            {
+                column.Width = Math.Max(column.Width, TextRenderer.MeasureText(column.Text, lstReport.Font).Width + 16);
             }
         }
 
