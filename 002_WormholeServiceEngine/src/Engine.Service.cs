@@ -216,15 +216,7 @@ namespace Wormhole.ServiceEngine
                 {
                     if (ModuleManagerList[i].DoBackupNow)
                     {
-                        try
-                        {
-                            RunSnapshot(i, Now.AddTicks(-(Now.Ticks % TimeSpan.TicksPerSecond)));
-                        }
-                        finally
-                        {
-                            // A backup that could not even start is not asked for again and again.
-                            ModuleManagerList[i].DoBackupNow = false;
-                        }
+                        RunSnapshot(i, Now.AddTicks(-(Now.Ticks % TimeSpan.TicksPerSecond)));
                     }
                     if (ModuleManagerList[i].DoRestoreNow)
                     {
