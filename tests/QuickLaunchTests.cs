@@ -157,7 +157,7 @@ namespace Wormhole.Tests
                 tick.Invoke(null, new object[] { null, EventArgs.Empty });
                 Assert.True(Pump(() => answered("FINISHEDBAK|Documents|")));
                 Assert.EndsWith("|0", File.ReadAllLines(folder + "DEBUGSCRIPT_RESPONSE.dat").Last());
-                Assert.Equal(3, h.Results().Count);
+                Assert.True(Pump(() => h.Results().Count == 3));
 
                 File.WriteAllText(folder + "DEBUGSCRIPT.dat", "STARTRESTORE|Documents|" + first.ToString("yyyy-MM-dd HH-mm-ss") + "|" + EngineHarness.SourceA + "/a.txt|" + EngineHarness.Root + "/out\\\r\n");
                 tick.Invoke(null, new object[] { null, EventArgs.Empty });
