@@ -177,7 +177,9 @@ namespace Wormhole.Common
 
         /// <summary>
         /// Gives the folders from the include's latest folder up to LatestRoot (and their history
-        /// twins under HistoryRoot) the times of the matching source folders. Errors are listed.
+        /// twins under HistoryRoot) the times of the matching source folders, and journals each
+        /// of them in its parent history folder, so that history can be browsed from the root.
+        /// Errors are listed.
         /// </summary>
         public static Definitions.ReturnResult PatchMetaDataForRootFolders(string IncludePath, string LatestRoot, string HistoryRoot, XMLModule Module, DateTime SnapshotTime, ref bool Abort, List<string> Errors, FileStream LogStream, object LogLock, int LogLevel, bool FirstTime)
         {
@@ -197,6 +199,10 @@ namespace Wormhole.Common
                     {
                         WhCopyUtilities.CopyTimes(source, latest);
                         string history = latest.Replace(LatestRoot, HistoryRoot);
+                        string parent = WhCopyUtilities.PathGetDirectoryName(history);
+                        Directory.CreateDirectory(parent);
+                        if (WhCopyUtilities.PathGetFileName(latest) != "")
+                            File.AppendAllText(WhCopyUtilities.AddFinalSlashToPath(parent) + JournalName, SnapshotTime.ToString(StampFormat, CultureInfo.InvariantCulture) + "|" + MetaDataEntry.CopyMetaData + "|" + WhCopyUtilities.PathGetFileName(latest) + "\\\r\n");
                         if (Directory.Exists(history))
                         {
                             WhCopyUtilities.CopyTimes(source, history);

@@ -53,6 +53,7 @@ namespace Wormhole.Common
             public List<string> Moved;
             public SizeResult Size;
             public bool Fatal;
+            public SortedDictionary<string, MetaDataEntry> Copied = new SortedDictionary<string, MetaDataEntry>(StringComparer.OrdinalIgnoreCase);
 
             public Job(XMLErrors Errors, List<string> FilesWithErrors, WhLogFile Log, object LogLock, int LogLevel)
             {
@@ -105,6 +106,7 @@ namespace Wormhole.Common
                 }
             }
             WasPartial = Abort || job.DriveLost;
+            Journal(job, Module, SnapshotTime);
             Counts.AllFilesCount = job.Files;
             Trace(job.Log, job.LogLock, LogLevel, false, "First backup done: " + job.Files.ToString() + " files, " + job.Bytes.ToString() + " bytes" + (WasPartial ? " (partial)" : ""));
             return job.Bytes;
@@ -129,6 +131,7 @@ namespace Wormhole.Common
             job.BackupDeviceIsFAT = BackupDeviceIsFAT;
             Trace(job.Log, job.LogLock, LogLevel, false, "Copying new folder: " + Source + " -> " + Destination);
             bool done = CopyRoot(job, Source, ref Abort, ref WritingFile, ref Progress);
+            Journal(job, Module, SnapshotTime);
             Size.ChangeInLatest += job.Bytes;
             AttributesFailed = job.MetaDataFailed;
             return done && !Abort && !job.DriveLost ? Definitions.ReturnResult.Success : Definitions.ReturnResult.Failure;
@@ -207,6 +210,7 @@ namespace Wormhole.Common
                 try
                 {
                     CopyTree(J, source, to + folder.Name, ref Abort, ref WritingFile, ref Progress);
+                    J.Copied[to + folder.Name + "\\"] = MetaDataEntry.CopyMetaData;
                 }
                 catch (Exception e)
                 {
@@ -246,12 +250,24 @@ namespace Wormhole.Common
                     SetTimes(J, read, Destination);
                 }
                 J.Files++;
+                J.Copied[Destination] = MetaDataEntry.CopyMetaData;
                 CountFile(J.Counts, Destination);
                 Trace(J.Log, J.LogLock, J.LogLevel, true, "Copied " + Source + " -> " + Destination);
             }
             catch (Exception e)
             {
                 CopyFailed(J, Source, e);
+            }
+        }
+
+        /// <summary>
+        /// Journals what the job copied into latest as new at the snapshot, in the history folders.
+        /// </summary>
+        private static void Journal(Job J, XMLModule Module, DateTime SnapshotTime)
+        {
+            if (HistoryFolderManager.UpdateMetaData(J.Copied, Module, SnapshotTime, J.FilesWithErrors, J.Errors, J.Log as FileStream, J.LogLock, J.LogLevel, true) == Definitions.ReturnResult.Failure)
+            {
+                J.MetaDataFailed = true;
             }
         }
 

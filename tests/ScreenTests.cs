@@ -90,18 +90,22 @@ namespace Wormhole.Tests
                 foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !answered.Contains(f)).ToList())
                 {
                     answered.Add(open);
-                    if (Prepare != null)
+                    // Answered after the tick, so that a dialog it opens gets its own ticks.
+                    open.BeginInvoke((Action)delegate
                     {
-                        Prepare(open);
-                    }
-                    if (open.AcceptButton != null)
-                    {
-                        open.AcceptButton.PerformClick();
-                    }
-                    else
-                    {
-                        open.DialogResult = DialogResult.OK;
-                    }
+                        if (Prepare != null)
+                        {
+                            Prepare(open);
+                        }
+                        if (open.AcceptButton != null)
+                        {
+                            open.AcceptButton.PerformClick();
+                        }
+                        else
+                        {
+                            open.DialogResult = DialogResult.OK;
+                        }
+                    });
                 }
             };
             timer.Start();
@@ -125,6 +129,48 @@ namespace Wormhole.Tests
             File.WriteAllText(EngineHarness.SourceB + "/d.txt", "dee");
             Thread.Sleep(1500);
             h.Backup();
+        }
+
+        [Fact]
+        public void DashboardShowsBackupsTrendErrorsAndChangesAndExcludesAChangedFile()
+        {
+            using (EngineHarness h = new EngineHarness(ModuleName: "Main Module"))
+            {
+                h.Backup();
+                File.WriteAllText(EngineHarness.SourceA + "/a.txt", "version 2");
+                Process.Start("ln", "-s /nowhere " + EngineHarness.SourceB + "/lost.txt").WaitForExit();
+                Thread.Sleep(1500);
+                h.Backup();
+                File.WriteAllText(EngineHarness.SourceA + "/new.txt", "new");
+                DashboardControl dashboard = new DashboardControl();
+                Form form = Show(dashboard);
+                dashboard.LoadDashboard(true, true, true, true, true, false);
+                Func<string, ListView> list = name => Field<ListView>(Field<Control>(dashboard, name), "lstSummary");
+                Assert.StartsWith("All other folders: backed up", list("dashboardHistoryControl1").Items[0].Text);
+                Assert.EndsWith(", 1 errors.", list("dashboardHistoryControl1").Items[0].Text);
+                Assert.StartsWith("Failed to backup 1 file ", Field<Label>(dashboard, "lblWarnings").Text);
+                Assert.Equal(EngineHarness.SourceB + "/lost.txt: Cannot copy the file", list("dashboardErrorsControl1").Items[0].Text);
+                dotnetCHARTING.WinForms.Chart chart = Field<dotnetCHARTING.WinForms.Chart>(Field<Control>(dashboard, "trendKPI1"), "chart1");
+                Assert.True(Pump(() => chart.SeriesCollection.Count == 1 && chart.SeriesCollection[0].Elements.Count > 0));
+                Assert.Equal(DateTime.Today.ToString("dd MMM"), chart.SeriesCollection[0].Elements[0].Name);
+
+                Field<TabControl>(dashboard, "tabMain").SelectedTab = Field<TabPage>(dashboard, "tbpChanges");
+                ListView changes = list("dashboardChangesControl1");
+                Func<ListViewItem> created = () => changes.Items.Cast<ListViewItem>().FirstOrDefault(i => (i.Tag as string) == EngineHarness.SourceA + "/new.txt");
+                // Reloads until the new file is listed, and no more, so that the selection stays.
+                Assert.True(Pump(() =>
+                {
+                    if (created() == null)
+                    {
+                        dashboard.LoadDashboard(false, false, true, false, false, false);
+                    }
+                    return created() != null;
+                }));
+                created().Selected = true;
+                Answering(null, () => Call(Field<Control>(dashboard, "dashboardChangesControl1"), "btnExcludeFile_Click", null, EventArgs.Empty));
+                Assert.Contains(h.Module.InternalModule.ExcludeList, x => x.FileFilter == "new.txt" && x.Path == EngineHarness.SourceA + "/");
+                form.Close();
+            }
         }
 
         [Fact]
@@ -178,6 +224,75 @@ namespace Wormhole.Tests
         }
 
         [Fact]
+        public void FolderReviewPanelBacksUpAndPausesAFolderAndTheExpiredEvaluationBlocksResume()
+        {
+            using (EngineHarness h = new EngineHarness(ModuleName: "Main Module"))
+            {
+                BackupFoldersReviewPanel panel = new BackupFoldersReviewPanel();
+                Form form = Show(panel);
+                panel.LoadModules();
+                ListView folders = Field<ListView>(panel, "lstFolders");
+                Assert.Equal(new[] { "docs", "notes" }, folders.Items.Cast<ListViewItem>().Select(i => i.Text));
+                folders.Items[0].Selected = true;
+                Call(panel, "backupSpecialFolderNowToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.True(Pump(() => h.Results().Count == 1 && !h.Module.DoBackupNow));
+
+                Call(panel, "pauseBackupsForThisFolderToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.False(SystemController.SystemController.Instance.GetSchedulePermissions().Single(s => s.ModuleName == "Main Module").AllowAuto);
+                Assert.Equal("docs (Paused)", folders.Items[0].Text);
+                folders.Items[0].Selected = true;
+                Call(panel, "ctxMain_Opening", null, new CancelEventArgs());
+                Assert.True(Field<ToolStripMenuItem>(panel, "resumeBackupsForThisFolderToolStripMenuItem").Available);
+                Assert.False(Field<ToolStripMenuItem>(panel, "resumeBackupsForThisFolderToolStripMenuItem").Enabled);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void HistoryReportListsEachBackupAndOpensTheFilesItChanged()
+        {
+            using (EngineHarness h = new EngineHarness(ModuleName: "Main Module"))
+            {
+                TwoBackups(h);
+                HistoryControl history = new HistoryControl();
+                Form form = Show(history);
+                history.Reload();
+                ListView rows = Field<ListView>(history, "lstReport");
+                Assert.Equal(2, rows.Items.Count);
+                Assert.Equal("All other folders", rows.Items[0].SubItems[1].Text);
+                rows.Items[0].Selected = true;
+                Call(history, "lstReport_DoubleClick", rows, EventArgs.Empty);
+                frmChangedFilesForBackup changed = Application.OpenForms.OfType<frmChangedFilesForBackup>().Single();
+                string[] lines = Field<ListView>(changed, "lstChanges").Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToArray();
+                Assert.Contains(lines, l => l.Contains("changed the file '" + EngineHarness.SourceA + "/a.txt'"));
+                Assert.Contains(lines, l => l.Contains("the file '" + EngineHarness.SourceB + "/d.txt'"));
+                changed.Close();
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AdvancedSettingsSaveTheChangedHistoryLimitInTheEngine()
+        {
+            using (EngineHarness h = new EngineHarness(ModuleName: "Main Module"))
+            {
+                MainSettingsControl settings = new MainSettingsControl();
+                Form form = Show(settings);
+                settings.Reload();
+                ModuleSettingsControl module = Field<Dictionary<string, ModuleSettingsControl>>(settings, "moduleControlList")["Main Module"];
+                Field<NumericUpDown>(module, "numDays").Value = 30;
+                Assert.True(settings.UnsavedChanges);
+                Answering(null, () => Call(settings, "btnSave_Click", null, EventArgs.Empty));
+                Assert.False(settings.UnsavedChanges);
+                Assert.Equal(30, h.Module.InternalModule.Details.TrimSnapshotsTime);
+                XMLMaster master;
+                XMLMasterFile.GetDocument(out master);
+                Assert.Equal(30, master.ModuleList[0].Details.TrimSnapshotsTime);
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void MailSettingsAreSavedForTheMailLibraryAndSendATestMail()
         {
             using (EngineHarness h = new EngineHarness())
@@ -186,7 +301,7 @@ namespace Wormhole.Tests
                 MailNotificationSettingsControl mail = new MailNotificationSettingsControl();
                 Form form = Show(mail);
                 mail.LoadSettings();
-                Field<CheckBox>(mail, "chkFailure").Checked = true;
+                Field<CheckBox>(mail, "chkSuccess").Checked = true;
                 Field<TextBox>(mail, "txtServer").Text = "127.0.0.1";
                 Field<TextBox>(mail, "txtPort").Text = SmtpServer.Port.ToString();
                 Field<TextBox>(mail, "txtFrom").Text = "backup@example.com";
@@ -195,7 +310,7 @@ namespace Wormhole.Tests
                 Assert.True(mail.UnsavedChanges);
                 Answering(null, () => Field<Button>(mail, "btnSave").PerformClick());
                 XMLNotificationSettings saved = XMLNotificationSettings.Deserialize(Path.Combine(XMLMasterFile.GetMasterPath(), "MailNotification", "XMLMailNotificationSettings.dat"));
-                Assert.True(saved.NotifyFailure && !saved.NotifySuccess);
+                Assert.True(saved.NotifySuccess && !saved.NotifyFailure);
                 Assert.Equal(SmtpServer.Port, saved.SmtpPort);
                 Assert.Equal("secret", XMLNotificationSettings.DecryptPassword(saved.SmtpPasswordEncrypted));
 
@@ -205,9 +320,89 @@ namespace Wormhole.Tests
                     Assert.True(Pump(() => Field<Button>(mail, "btnTest").Enabled));
                 });
                 Assert.True(smtp.WaitFor("test email from", 10));
+                // The running engine mails its next result with the new settings.
+                h.Backup();
+                Assert.True(smtp.WaitFor("First Backup", 40));
                 form.Close();
             }
         }
 
+        [Fact]
+        public void DriveManagerChoosesBothDrivesSyncsNowAndKeepsTheDailyTime()
+        {
+            using (EngineHarness h = new EngineHarness(ModuleName: "Main Module"))
+            {
+                h.Backup();
+                string mirror = EngineHarness.Root + "/mirror";
+                Directory.CreateDirectory(mirror);
+                frmDriveManager manager = new frmDriveManager();
+                manager.Show();
+                // Each drive is given as a path through the network path dialog of the drive chooser.
+                Func<string, Action<Form>> choose = path => f =>
+                {
+                    if (f is frmAddNetworkPath)
+                    {
+                        Field<TextBox>(f, "txtPath").Text = path;
+                    }
+                    else if (f is DriveSelectorBase)
+                    {
+                        f.Controls.OfType<Button>().Single(b => b.Text.StartsWith("Back up to a network path")).PerformClick();
+                    }
+                };
+                Answering(choose(EngineHarness.Dest), () => Field<Button>(manager, "btnSelectDrive").PerformClick());
+                Answering(choose(mirror), () => Field<Button>(manager, "btnSelectSecondDrive").PerformClick());
+                XMLMaster master = Field<XMLMaster>(h.Engine, "xMaster");
+                Assert.Equal(EngineHarness.Dest, master.UNCBackupPath);
+                Assert.Equal(mirror, master.rDeviceName);
+
+                Answering(null, () => Field<Button>(manager, "btnSyncNow").PerformClick());
+                Assert.True(Pump(() => Directory.GetFiles(mirror, "a.txt", SearchOption.AllDirectories).Length == 1));
+                Field<DateTimePicker>(manager, "dtSyncTime").Value = new DateTime(2000, 1, 1, 21, 30, 0);
+                manager.Close();
+                Assert.Equal(21, master.rFrequencyHour);
+                Assert.Equal(30, master.rFrequencyMinute);
+            }
+        }
+
+        [Fact]
+        public void TestHarnessBrowsesAnOlderSnapshotDownToAFileAndPreviewsItsVersions()
+        {
+            using (EngineHarness h = new EngineHarness())
+            {
+                // A script, so that this host can open the stored version as the harness asks.
+                string tool = EngineHarness.SourceA + "/tool.sh";
+                File.WriteAllText(tool, "#!/bin/sh\n");
+                Process.Start("chmod", "+x " + tool).WaitForExit();
+                h.Backup();
+                File.AppendAllText(tool, "true\n");
+                Thread.Sleep(1500);
+                h.Backup();
+                Directory.CreateDirectory(XMLMasterFile.GetMasterPath() + "/DEBUGINSTRUCTIONS");
+                Directory.CreateDirectory(XMLMasterFile.GetMasterPath() + "/TESTHARNESS");
+                Assert.True(Wormhole.Manager.Debugger.DebugController.IsDebugMode());
+
+                Wormhole.Manager.TestHarness.frmTestHarness harness = new Wormhole.Manager.TestHarness.frmTestHarness();
+                harness.Show();
+                ListView history = Field<ListView>(harness, "lstHistory");
+                ListView files = Field<ListView>(harness, "lstFiles");
+                Assert.Equal(2, history.Items.Count);
+                history.Items[1].Selected = true;
+                Call(harness, "lstHistory_DoubleClick", null, EventArgs.Empty);
+                Assert.StartsWith("HISTORY (", Field<TextBox>(harness, "txtSnapshot").Text);
+                string[] shown = null;
+                Answering(f => shown = f is Wormhole.Manager.TestHarness.frmFilePreview ? Field<ListView>(f, "listView1").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray() : shown, () =>
+                {
+                    foreach (string name in (EngineHarness.SourceA + "/tool.sh").Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        files.Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
+                        Call(harness, "lstFiles_DoubleClick", null, EventArgs.Empty);
+                    }
+                });
+                Assert.Single(shown);
+                Assert.Contains("tool.sh-", shown[0]);
+                harness.Close();
+            }
+        }
     }
 }
+

@@ -287,6 +287,8 @@ namespace Wormhole.ServiceEngine
             mm.ReaddSkippedFiles();
             if (Result != null)
             {
+                // The mail settings are read again, as the manager may have changed them.
+                MailNotificationEngine.EnableNotifications();
                 MailNotificationEngine.QueueNotification(new List<XMLResults>() { Result });
                 if (Result.SnapshotResult == Definitions.OperationResults.Successful)
                 {
