@@ -4,7 +4,10 @@ using System;
 
 namespace Wormhole.Common
 {
-    public static class WhShadowCopy_XP
+    /// <summary>
+    /// The members the engine calls; each library's class below answers with them.
+    /// </summary>
+    public class WhShadowCopyStandIn
     {
         public static int MakeShadowCopy(string Drive1, string Drive2, string Drive3, string LogPath, ref Guid DefaultProvider) { return -1; }
         public static IntPtr GetPointerBackupComponents() { return IntPtr.Zero; }
@@ -13,21 +16,9 @@ namespace Wormhole.Common
         public static IntPtr GetSource(int Position) { return IntPtr.Zero; }
     }
 
-    public static class WhShadowCopy_2003
-    {
-        public static int MakeShadowCopy(string Drive1, string Drive2, string Drive3, string LogPath, ref Guid DefaultProvider) { return -1; }
-        public static IntPtr GetPointerBackupComponents() { return IntPtr.Zero; }
-        public static IntPtr GetSnapshotSetId() { return IntPtr.Zero; }
-        public static int FinalCleanup(bool AbnormalAbort, bool SnapshotCreated, IntPtr BackupComponents, IntPtr SnapshotSetId) { return 0; }
-        public static IntPtr GetSource(int Position) { return IntPtr.Zero; }
-    }
+    public class WhShadowCopy_XP : WhShadowCopyStandIn { }
 
-    public static class WhShadowCopy_2003_64
-    {
-        public static int MakeShadowCopy(string Drive1, string Drive2, string Drive3, string LogPath, ref Guid DefaultProvider) { return -1; }
-        public static IntPtr GetPointerBackupComponents() { return IntPtr.Zero; }
-        public static IntPtr GetSnapshotSetId() { return IntPtr.Zero; }
-        public static int FinalCleanup(bool AbnormalAbort, bool SnapshotCreated, IntPtr BackupComponents, IntPtr SnapshotSetId) { return 0; }
-        public static IntPtr GetSource(int Position) { return IntPtr.Zero; }
-    }
+    public class WhShadowCopy_2003 : WhShadowCopyStandIn { }
+
+    public class WhShadowCopy_2003_64 : WhShadowCopyStandIn { }
 }

@@ -155,8 +155,7 @@ namespace Wormhole.Tests
         [Fact]
         public void BackupResultIsMailed()
         {
-            // An earlier test's mail starts the library's 5-minute wait between mails.
-            typeof(Lannoto.MailNotification.MailNotificationEngine).GetField("lastEmailSent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            MailNotificationTests.EndWaitBetweenMails();
             using (SmtpServer server = new SmtpServer())
             using (EngineHarness h = new EngineHarness("", MailNotificationTests.Settings()))
             {

@@ -23,9 +23,18 @@ namespace Wormhole.Tests
             return s;
         }
 
+        /// <summary>
+        /// An earlier test's mail starts the library's 5-minute wait between mails; this ends it.
+        /// </summary>
+        internal static void EndWaitBetweenMails()
+        {
+            typeof(MailNotificationEngine).GetField("lastEmailSent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        }
+
         [Fact]
         public void QueuedResultsAreMailedAsAReportAndLogged()
         {
+            EndWaitBetweenMails();
             string mailDir = Path.Combine(XMLMasterFile.GetMasterPath(), "MailNotification");
             if (Directory.Exists(mailDir)) Directory.Delete(mailDir, true);
             XMLNotificationSettings.Serialize(Settings(), Path.Combine(mailDir, "XMLMailNotificationSettings.dat"));

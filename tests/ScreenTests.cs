@@ -321,6 +321,7 @@ namespace Wormhole.Tests
                 });
                 Assert.True(smtp.WaitFor("test email from", 10));
                 // The running engine mails its next result with the new settings.
+                MailNotificationTests.EndWaitBetweenMails();
                 h.Backup();
                 Assert.True(smtp.WaitFor("First Backup", 40));
                 form.Close();

@@ -233,108 +233,47 @@ namespace Wormhole.Manager.ControlPanel.MenuControls
 
     /// <summary>
     /// A sub-item of a menu item: an icon and a caption that raises ButtonClicked when clicked.
+    /// The chosen sub-item shows its caption bold, in ActiveColor.
     /// </summary>
-    public class SubMenuItem : System.Windows.Forms.UserControl
+    public class SubMenuItem : Wormhole.Manager.Common.Controls.LannotoButtonBase
     {
-        private System.Windows.Forms.PictureBox pbIcon;
-        private System.Windows.Forms.Label lblCaption;
         private bool active = false;
         private Color activeColor = Color.SteelBlue;
-        private Color captionColor = Color.DimGray;
-        private Color downColor = Color.Orange;
-        private Color highlightedColor = Color.Orange;
 
         /// <summary>
-        /// Raised when the sub-item is clicked.
-        /// </summary>
-        public event EventHandler ButtonClicked;
-
-        /// <summary>
-        /// Builds the icon and the caption.
+        /// Builds the sub-item with the menu's colours.
         /// </summary>
         public SubMenuItem()
         {
-            pbIcon = new System.Windows.Forms.PictureBox();
-            lblCaption = new System.Windows.Forms.Label();
-            pbIcon.Dock = System.Windows.Forms.DockStyle.Left;
-            pbIcon.Width = 24;
-            pbIcon.SizeMode = System.Windows.Forms.PictureBoxSizeMode.CenterImage;
-            lblCaption.Dock = System.Windows.Forms.DockStyle.Fill;
-            lblCaption.TextAlign = ContentAlignment.MiddleLeft;
-            lblCaption.ForeColor = captionColor;
-            lblCaption.Cursor = System.Windows.Forms.Cursors.Hand;
-            Controls.Add(lblCaption);
-            Controls.Add(pbIcon);
+            CaptionColor = Color.DimGray;
+            DownColor = Color.Orange;
+            HighlightedColor = Color.Orange;
+            Cursor = System.Windows.Forms.Cursors.Hand;
             Size = new Size(260, 28);
-            lblCaption.Click += new EventHandler(lblCaption_Click);
-            pbIcon.Click += new EventHandler(lblCaption_Click);
-            lblCaption.MouseEnter += delegate { lblCaption.ForeColor = highlightedColor; };
-            lblCaption.MouseLeave += delegate { Redraw(); };
-            lblCaption.MouseDown += delegate { lblCaption.ForeColor = downColor; };
         }
 
         /// <summary>The sub-item is the chosen one.</summary>
         public bool Active
         {
             get { return active; }
-            set { active = value; Redraw(); }
+            set
+            {
+                active = value;
+                Font = new Font(Font, active ? FontStyle.Bold : FontStyle.Regular);
+                Invalidate();
+            }
         }
 
         /// <summary>Caption colour of the chosen sub-item.</summary>
         public Color ActiveColor
         {
             get { return activeColor; }
-            set { activeColor = value; Redraw(); }
+            set { activeColor = value; Invalidate(); }
         }
 
-        /// <summary>The text of the sub-item.</summary>
-        public string Caption
+        protected override Color RestColor
         {
-            get { return lblCaption.Text; }
-            set { lblCaption.Text = value; }
-        }
-
-        /// <summary>Colour of the caption at rest.</summary>
-        public Color CaptionColor
-        {
-            get { return captionColor; }
-            set { captionColor = value; Redraw(); }
-        }
-
-        /// <summary>Colour of the caption while pressed.</summary>
-        public Color DownColor
-        {
-            get { return downColor; }
-            set { downColor = value; }
-        }
-
-        /// <summary>Colour of the caption under the mouse.</summary>
-        public Color HighlightedColor
-        {
-            get { return highlightedColor; }
-            set { highlightedColor = value; }
-        }
-
-        /// <summary>The image left of the caption.</summary>
-        public Image Icon
-        {
-            get { return pbIcon.Image; }
-            set { pbIcon.Image = value; }
-        }
-
-        private void Redraw()
-        {
-            lblCaption.ForeColor = active ? activeColor : captionColor;
-            lblCaption.Font = new Font(Font, active ? FontStyle.Bold : FontStyle.Regular);
-        }
-
-        private void lblCaption_Click(object sender, EventArgs e)
-        {
-            Redraw();
-            if (ButtonClicked != null)
-            {
-                ButtonClicked(this, EventArgs.Empty);
-            }
+            get { return active ? activeColor : CaptionColor; }
         }
     }
 }
