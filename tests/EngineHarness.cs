@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Wormhole.Common;
@@ -94,6 +95,20 @@ namespace Wormhole.Tests
             Module.Activate(Definitions.ModuleActions.Backup);
             for (int i = 0; i < 240 && Module.DoBackupNow; i++) Thread.Sleep(250);
             Thread.Sleep(500);
+        }
+
+        /// <summary>
+        /// A first backup, then a.txt changed and NewFile written in a second; returns the first's time.
+        /// </summary>
+        public DateTime TwoBackups(string NewFile)
+        {
+            Backup();
+            DateTime first = Results().Last().SnapshotTime;
+            File.WriteAllText(SourceA + "/a.txt", "version 2");
+            File.WriteAllText(NewFile, "new");
+            Thread.Sleep(1500);
+            Backup();
+            return first;
         }
 
         public List<XMLResults> Results()

@@ -46,16 +46,11 @@ namespace Wormhole.Tests
         }
 
         /// <summary>
-        /// A first backup, a change of a.txt, and a second backup; returns the time of the first.
+        /// Two backups, the second with a changed a.txt and a new later.txt; returns the time of the first.
         /// </summary>
         private static DateTime TwoSnapshots(EngineHarness h)
         {
-            h.Backup();
-            DateTime first = h.Results().Last().SnapshotTime;
-            File.WriteAllText(EngineHarness.SourceA + "/a.txt", "version 2");
-            File.WriteAllText(EngineHarness.SourceA + "/later.txt", "new after the first");
-            Thread.Sleep(1500);
-            h.Backup();
+            DateTime first = h.TwoBackups(EngineHarness.SourceA + "/later.txt");
             Assert.Equal(2, h.Results().Count);
             return first;
         }

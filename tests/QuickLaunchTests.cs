@@ -41,26 +41,12 @@ namespace Wormhole.Tests
             return Done();
         }
 
-        /// <summary>
-        /// A first backup, then a.txt changed and new.txt added in a second; returns the first's time.
-        /// </summary>
-        private static DateTime TwoBackups(EngineHarness h)
-        {
-            h.Backup();
-            DateTime first = h.Results().Last().SnapshotTime;
-            File.WriteAllText(EngineHarness.SourceA + "/a.txt", "version 2");
-            File.WriteAllText(EngineHarness.SourceA + "/new.txt", "new");
-            Thread.Sleep(1500);
-            h.Backup();
-            return first;
-        }
-
         [Fact]
         public void SearchSortsEachColumnAndTheResultOpensTheBrowserAtItsSnapshot()
         {
             using (EngineHarness h = new EngineHarness())
             {
-                DateTime first = TwoBackups(h);
+                DateTime first = h.TwoBackups(EngineHarness.SourceA + "/new.txt");
                 frmQuickLaunch quickLaunch = new frmQuickLaunch();
                 quickLaunch.Show();
                 string navigated = null;
@@ -106,7 +92,7 @@ namespace Wormhole.Tests
         {
             using (EngineHarness h = new EngineHarness())
             {
-                DateTime first = TwoBackups(h);
+                DateTime first = h.TwoBackups(EngineHarness.SourceA + "/new.txt");
                 Form form = new Form();
                 BrowserView browser = new BrowserView();
                 form.Controls.Add(browser);
@@ -144,7 +130,7 @@ namespace Wormhole.Tests
         {
             using (EngineHarness h = new EngineHarness())
             {
-                DateTime first = TwoBackups(h);
+                DateTime first = h.TwoBackups(EngineHarness.SourceA + "/new.txt");
                 string folder = XMLMasterFile.GetMasterPath() + "/DEBUGINSTRUCTIONS/";
                 Directory.CreateDirectory(folder);
                 Assert.True(DebugController.Start());

@@ -119,18 +119,6 @@ namespace Wormhole.Tests
             }
         }
 
-        /// <summary>
-        /// A first backup, then a.txt changed and a new file in a second backup.
-        /// </summary>
-        private static void TwoBackups(EngineHarness h)
-        {
-            h.Backup();
-            File.WriteAllText(EngineHarness.SourceA + "/a.txt", "version 2");
-            File.WriteAllText(EngineHarness.SourceB + "/d.txt", "dee");
-            Thread.Sleep(1500);
-            h.Backup();
-        }
-
         [Fact]
         public void DashboardShowsBackupsTrendErrorsAndChangesAndExcludesAChangedFile()
         {
@@ -253,7 +241,7 @@ namespace Wormhole.Tests
         {
             using (EngineHarness h = new EngineHarness(ModuleName: "Main Module"))
             {
-                TwoBackups(h);
+                h.TwoBackups(EngineHarness.SourceB + "/d.txt");
                 HistoryControl history = new HistoryControl();
                 Form form = Show(history);
                 history.Reload();
