@@ -72,11 +72,6 @@ namespace Wormhole.Common
         /// </summary>
         public static Definitions.ReturnResult UpdateMetaData(SortedDictionary<string, MetaDataEntry> Changes, XMLModule Module, DateTime SnapshotTime, List<string> FilesWithErrors, XMLErrors Errors, FileStream LogStream, object LogLock, int LogLevel, bool FirstTime)
         {
-            string upper = UpperPath(Module);
-            string latestRoot = upper + "\\" + FileNames.Default.LATEST_DIR;
-            string historyRoot = upper + "\\" + FileNames.Default.HISTORY_DIR;
-            string stamp = SnapshotTime.ToString(StampFormat, CultureInfo.InvariantCulture);
-            SortedDictionary<string, StringBuilder> journals = new SortedDictionary<string, StringBuilder>(StringComparer.OrdinalIgnoreCase);
             foreach (KeyValuePair<string, MetaDataEntry> change in Changes)
             {
                 string item = WhCopyUtilities.RemoveFinalSlashFromPath(change.Key);
@@ -97,6 +92,25 @@ namespace Wormhole.Common
                         WhCopyUtilities.Trace(LogStream, LogLock, LogLevel, false, "Cannot set the times of " + item + ": " + e.Message);
                     }
                 }
+            }
+            return Journal(Changes, Module, SnapshotTime, FilesWithErrors, LogStream, LogLock, LogLevel);
+        }
+
+        /// <summary>
+        /// Journals the changes (keys are latest paths, folders with a final '\') in the matching
+        /// history folders, listing each journal in the consistency file first. Failure (listed in
+        /// FilesWithErrors) when the journals cannot be written.
+        /// </summary>
+        public static Definitions.ReturnResult Journal(SortedDictionary<string, MetaDataEntry> Changes, XMLModule Module, DateTime SnapshotTime, List<string> FilesWithErrors, FileStream LogStream, object LogLock, int LogLevel)
+        {
+            string upper = UpperPath(Module);
+            string latestRoot = upper + "\\" + FileNames.Default.LATEST_DIR;
+            string historyRoot = upper + "\\" + FileNames.Default.HISTORY_DIR;
+            string stamp = SnapshotTime.ToString(StampFormat, CultureInfo.InvariantCulture);
+            SortedDictionary<string, StringBuilder> journals = new SortedDictionary<string, StringBuilder>(StringComparer.OrdinalIgnoreCase);
+            foreach (KeyValuePair<string, MetaDataEntry> change in Changes)
+            {
+                string item = WhCopyUtilities.RemoveFinalSlashFromPath(change.Key);
                 string folder = WhCopyUtilities.PathGetDirectoryName(item).Replace(latestRoot, historyRoot);
                 if (!journals.ContainsKey(folder))
                 {
@@ -191,6 +205,7 @@ namespace Wormhole.Common
             }
             string latest = WhCopyUtilities.RemoveFinalSlashFromPath(WhCopyUtilities.LatestPathOf(include.LatestDestPath, include.Path));
             string source = include.Path;
+            SortedDictionary<string, MetaDataEntry> folders = new SortedDictionary<string, MetaDataEntry>(StringComparer.OrdinalIgnoreCase);
             while (latest.Length > WhCopyUtilities.RemoveFinalSlashFromPath(LatestRoot).Length && !Abort)
             {
                 try
@@ -199,10 +214,10 @@ namespace Wormhole.Common
                     {
                         WhCopyUtilities.CopyTimes(source, latest);
                         string history = latest.Replace(LatestRoot, HistoryRoot);
-                        string parent = WhCopyUtilities.PathGetDirectoryName(history);
-                        Directory.CreateDirectory(parent);
                         if (WhCopyUtilities.PathGetFileName(latest) != "")
-                            File.AppendAllText(WhCopyUtilities.AddFinalSlashToPath(parent) + JournalName, SnapshotTime.ToString(StampFormat, CultureInfo.InvariantCulture) + "|" + MetaDataEntry.CopyMetaData + "|" + WhCopyUtilities.PathGetFileName(latest) + "\\\r\n");
+                        {
+                            folders[latest + "\\"] = MetaDataEntry.CopyMetaData;
+                        }
                         if (Directory.Exists(history))
                         {
                             WhCopyUtilities.CopyTimes(source, history);
@@ -216,6 +231,10 @@ namespace Wormhole.Common
                 }
                 latest = WhCopyUtilities.PathGetDirectoryName(latest);
                 source = WhCopyUtilities.PathGetDirectoryName(WhCopyUtilities.RemoveFinalSlashFromPath(source));
+            }
+            if (Journal(folders, Module, SnapshotTime, Errors, LogStream, LogLock, LogLevel) == Definitions.ReturnResult.Failure)
+            {
+                return Definitions.ReturnResult.Failure;
             }
             return Abort ? Definitions.ReturnResult.Failure : Definitions.ReturnResult.Success;
         }

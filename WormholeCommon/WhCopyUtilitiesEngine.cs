@@ -265,7 +265,7 @@ namespace Wormhole.Common
         /// </summary>
         private static void Journal(Job J, XMLModule Module, DateTime SnapshotTime)
         {
-            if (HistoryFolderManager.UpdateMetaData(J.Copied, Module, SnapshotTime, J.FilesWithErrors, J.Errors, J.Log as FileStream, J.LogLock, J.LogLevel, true) == Definitions.ReturnResult.Failure)
+            if (HistoryFolderManager.Journal(J.Copied, Module, SnapshotTime, J.FilesWithErrors, J.Log as FileStream, J.LogLock, J.LogLevel) == Definitions.ReturnResult.Failure)
             {
                 J.MetaDataFailed = true;
             }
