@@ -3,7 +3,7 @@ using Wormhole.Common;
 namespace Wormhole.Manager.Common
 {
     /// <summary>
-    /// The settings a new module starts with, the same as the folder panel gives new modules.
+    /// The settings a new module starts with (the wizard's, the folder panel's and a new special folder's).
     /// </summary>
     internal static class ModuleDefaults
     {

@@ -395,20 +395,7 @@ namespace Wormhole.Manager.ControlPanel
                         {
                             // Defaults for a special folder module never configured before: daily,
                             // no shadow copy, and no continuing after a snapshot failure.
-                            TargetModule = new Wormhole.Common.XMLModule();
-                            TargetModule.ModuleName = SpecialFolderName;
-                            TargetModule.UseFSWList = false;
-                            // FogBugz 3942
-                            TargetModule.SpecialFolder = true;
-                            // APP-1599
-                            TargetModule.Details.ReverseDelta = 5;
-                            // UTP-472
-                            TargetModule.Details.ReverseDeltaResetCount = 30;
-                            // APP-880 Ensuring that special folders are not set for Volume Shadow Copy by default.
-                            TargetModule.ShadowCopy = false;
-                            TargetModule.Details.ContinueWithSnapshotFail = false;
-                            TargetModule.Frequency = Wormhole.Common.Definitions.Frequencies.Daily;
-                            TargetModule.FrequencyHoursOrMinutes = 1;
+                            TargetModule = Wormhole.Manager.Common.ModuleDefaults.Create(SpecialFolderName, true);
                         }
                         addedModules.Add(SpecialFolderName, TargetModule);
                         modulesToUpdate.Add(TargetModule);
@@ -429,18 +416,7 @@ namespace Wormhole.Manager.ControlPanel
                     }
                     else
                     {
-                        TargetModule = new Wormhole.Common.XMLModule();
-                        TargetModule.ModuleName = "Main Module";
-                        TargetModule.UseFSWList = false;
-                        TargetModule.Frequency = Wormhole.Common.Definitions.Frequencies.Daily;
-                        TargetModule.FrequencyHoursOrMinutes = 1;
-                        // APP-1599
-                        TargetModule.Details.ReverseDelta = 5;
-                        // UTP-472
-                        TargetModule.Details.ReverseDeltaResetCount = 30;
-                        // APP-880 Ensuring that Main Module is not set for Volume Shadow Copy by default.
-                        TargetModule.ShadowCopy = false;
-                        TargetModule.Details.ContinueWithSnapshotFail = false;
+                        TargetModule = Wormhole.Manager.Common.ModuleDefaults.Create("Main Module", false);
                         addedModules.Add("Main Module", TargetModule);
                         modulesToUpdate.Add(TargetModule);
                     }
