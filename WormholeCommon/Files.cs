@@ -199,12 +199,12 @@ namespace Wormhole.Common
             Ex = null;
             try
             {
-                bool found = Hardware.GetSingleLogicalDrive(ref Drive, device);
+                bool found = !Hardware.GetSingleLogicalDrive(ref Drive, device);
                 bool isFolder = device != "" && !device.StartsWith("\\\\") && !(device.TrimEnd('\\').Length == 2 && device[1] == ':');
                 if (!found && CreateFolder && isFolder)
                 {
                     Directory.CreateDirectory(device);
-                    found = Hardware.GetSingleLogicalDrive(ref Drive, device);
+                    found = !Hardware.GetSingleLogicalDrive(ref Drive, device);
                 }
                 if (found && !string.IsNullOrEmpty(Drive.FileSystem))
                 {

@@ -38,6 +38,7 @@ namespace Wormhole.Common
     {
         /// <summary>
         /// Fills a drive from a DeviceID: a drive letter ("C:", taken as the root folder) or a folder path.
+        /// True when there is no such drive, as the engine's change check reads it.
         /// </summary>
         public static bool GetSingleLogicalDrive(ref LogicalDrive Drive, string DeviceID)
         {
@@ -48,7 +49,7 @@ namespace Wormhole.Common
             }
             if (!Directory.Exists(path))
             {
-                return false;
+                return true;
             }
             DriveInfo info = new DriveInfo(path);
             Drive.DeviceID = DeviceID;
@@ -57,22 +58,31 @@ namespace Wormhole.Common
             Drive.FileSystem = info.DriveFormat.ToUpper().StartsWith("VFAT") ? "FAT32" : "NTFS";
             Drive.DriveType = "LOCAL DISK";
             Drive.FreeSpace = info.AvailableFreeSpace.ToString();
-            return true;
+            return false;
         }
 
         /// <summary>
-        /// The mounted file systems that hold a folder that can be written, as drives.
+        /// The mounted file systems, as drives: the root and each one that lives on a device, not
+        /// those the kernel marks "nodev" in /proc/filesystems (proc, sysfs, cgroup, devpts, tmpfs...).
         /// </summary>
         public static List<LogicalDrive> GetLogicalDrives()
         {
+            List<string> virtualTypes = new List<string>();
+            foreach (string line in File.ReadAllLines("/proc/filesystems"))
+            {
+                if (line.StartsWith("nodev"))
+                {
+                    virtualTypes.Add(line.Substring(5).Trim());
+                }
+            }
             List<LogicalDrive> drives = new List<LogicalDrive>();
             foreach (string line in File.ReadAllLines("/proc/mounts"))
             {
                 string[] parts = line.Split(' ');
                 LogicalDrive drive = new LogicalDrive();
-                if (parts[1] == "/" || parts[1].StartsWith("/mnt") || parts[1].StartsWith("/media") || parts[1].StartsWith("/tmp") || parts[1].StartsWith("/work"))
+                if (parts[1] == "/" || !virtualTypes.Contains(parts[2]))
                 {
-                    if (GetSingleLogicalDrive(ref drive, parts[1]))
+                    if (!GetSingleLogicalDrive(ref drive, parts[1]))
                     {
                         drives.Add(drive);
                     }

@@ -55,11 +55,12 @@ namespace Wormhole.Tests
         }
 
         /// <summary>
-        /// Stops the engine and starts a new one on the same master folder, as after a reboot.
+        /// Stops the engine and starts a new one on the same master folder, as after a reboot; WhileStopped may change the folder.
         /// </summary>
-        public void Restart()
+        public void Restart(Action WhileStopped = null)
         {
             Call("OnStop");
+            WhileStopped?.Invoke();
             Engine = new Engine();
             Call("OnStart", new object[] { new string[0] });
         }

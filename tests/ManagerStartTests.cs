@@ -107,6 +107,34 @@ namespace Wormhole.Tests
         }
 
         [Fact]
+        public void WizardKeepingThePlanAtTheDestinationContinuesItsBackups()
+        {
+            using (EngineHarness h = new EngineHarness())
+            {
+                h.TwoBackups(EngineHarness.SourceA + "/new.txt");
+                // A new installation: the master folder starts empty.
+                h.Restart(() =>
+                {
+                    Directory.Delete(XMLMasterFile.GetMasterPath(), true);
+                    XMLMaster fresh = new XMLMaster { ProcessName = "tester", ProcessID = "1" };
+                    XMLMasterFile.SetDocument(ref fresh);
+                });
+                BackupPlan.Device = null;
+                BackupPlan.UncPath = EngineHarness.Dest;
+                BackupPlan.CustomRootPath = "";
+                frmSetupWizard wizard = new frmSetupWizard();
+                wizard.Show();
+                typeof(frmSetupWizard).GetMethod("ShowScreen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { wizard.SetupWizardBackupSummaryControl });
+                ScreenTests.Answering(keep => ((Button)keep.Controls.Find("btnReuse", true)[0]).PerformClick(), wizard.Next);
+
+                LinkTests.PollUntil(() => Engine.GetSnapshotCount("Documents") == 3);
+                Assert.Equal(3, h.Results().Count);
+                Assert.Equal("version 2", File.ReadAllText(h.Latest + "/a.txt"));
+                Assert.NotEmpty(Directory.GetFiles(h.Latest.Replace("Latest", "History"), "a.txt-*", SearchOption.AllDirectories));
+            }
+        }
+
+        [Fact]
         public void ToolStripBackupNowAndAbortReachTheEngine()
         {
             using (EngineHarness h = new EngineHarness())

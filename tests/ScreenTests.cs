@@ -80,7 +80,7 @@ namespace Wormhole.Tests
         /// <summary>
         /// Runs Action while every dialog it opens is answered with OK, after Prepare has filled it in.
         /// </summary>
-        private static void Answering(Action<Form> Prepare, Action Action)
+        internal static void Answering(Action<Form> Prepare, Action Action)
         {
             HashSet<Form> answered = new HashSet<Form>();
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
@@ -167,15 +167,28 @@ namespace Wormhole.Tests
             using (EngineHarness h = new EngineHarness(ModuleName: "Main Module"))
             {
                 h.Backup();
+                SystemController.MessageEventArgs message;
+                LinkTests.PollUntil(() => SystemController.SystemController.Instance.IsChosenDriveConnected(out message));
+                Directory.CreateDirectory(EngineHarness.Root + "/src/projects");
+                File.WriteAllText(EngineHarness.Root + "/src/projects/plan.txt", "plan");
                 AddRemoveFolderPanelContainer container = new AddRemoveFolderPanelContainer();
                 Form form = Show(container);
                 FileSystemBrowser browser = Field<FileSystemBrowser>(Field<Control>(container, "addRemoveFolderPanel1"), "fileSystemBrowser1");
                 TreeNode sub = Open(Field<TreeNode>(browser, "myComputerNode").Nodes, EngineHarness.SourceA + "/sub/");
+                TreeNode projects = Open(Field<TreeNode>(browser, "myComputerNode").Nodes, EngineHarness.Root + "/src/projects/");
                 Assert.True(sub.Checked);
-                // What a click on the check box does under Mono.
-                typeof(TreeNode).GetField("check_reason", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sub, TreeViewAction.ByMouse);
-                sub.Checked = false;
+                ClickCheck(sub, false);
                 Assert.False(sub.Checked);
+                ClickCheck(projects, true);
+                // The destination, a folder above it and one inside it cannot be ticked.
+                foreach (string path in new[] { EngineHarness.Root + "/", EngineHarness.Dest + "/", EngineHarness.Dest + "/WormholeBackups/" })
+                {
+                    TreeNode node = Open(Field<TreeNode>(browser, "myComputerNode").Nodes, path);
+                    string shown = null;
+                    Answering(f => shown = f.Text, () => ClickCheck(node, true));
+                    Assert.Equal("You cannot select your Backup Destination.", shown);
+                    Assert.False(node.Checked);
+                }
                 Assert.True(container.UnsavedChanges);
                 Answering(null, () => Call(Field<Control>(container, "addRemoveFolderPanel1"), "btnSave_Click", null, EventArgs.Empty));
                 Assert.False(container.UnsavedChanges);
@@ -186,8 +199,19 @@ namespace Wormhole.Tests
                 h.Backup();
                 Assert.True(File.Exists(h.Latest + "/d.txt"));
                 Assert.False(File.Exists(h.Latest + "/sub/c.txt"));
+                Assert.False(File.Exists(h.Latest + "/sub/b.txt"));
+                Assert.True(File.Exists(h.Module.InternalModule.IncludeList[0].LatestDestPath + EngineHarness.Root + "/src/projects/plan.txt"));
                 form.Close();
             }
+        }
+
+        /// <summary>
+        /// What a click on the node's check box does under Mono.
+        /// </summary>
+        private static void ClickCheck(TreeNode Node, bool Checked)
+        {
+            typeof(TreeNode).GetField("check_reason", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Node, TreeViewAction.ByMouse);
+            Node.Checked = Checked;
         }
 
         /// <summary>
@@ -375,20 +399,29 @@ namespace Wormhole.Tests
                 ListView history = Field<ListView>(harness, "lstHistory");
                 ListView files = Field<ListView>(harness, "lstFiles");
                 Assert.Equal(2, history.Items.Count);
-                history.Items[1].Selected = true;
-                Call(harness, "lstHistory_DoubleClick", null, EventArgs.Empty);
-                Assert.StartsWith("HISTORY (", Field<TextBox>(harness, "txtSnapshot").Text);
-                string[] shown = null;
-                Answering(f => shown = f is Wormhole.Manager.TestHarness.frmFilePreview ? Field<ListView>(f, "listView1").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray() : shown, () =>
+                // The live file is opened in NOW mode, then the older snapshot is chosen.
+                string opened = "";
+                foreach (string name in tool.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    foreach (string name in (EngineHarness.SourceA + "/tool.sh").Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
-                    {
-                        files.Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
-                        Call(harness, "lstFiles_DoubleClick", null, EventArgs.Empty);
-                    }
-                });
+                    opened += "/" + name;
+                    files.Items.Cast<ListViewItem>().Single(i => i.Text == opened).Selected = true;
+                    Call(harness, "lstFiles_DoubleClick", null, EventArgs.Empty);
+                }
+                history.Items[1].Selected = true;
+                string[] shown = null;
+                Answering(f => shown = f is Wormhole.Manager.TestHarness.frmFilePreview ? Field<ListView>(f, "listView1").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray() : shown, () => Call(harness, "lstHistory_DoubleClick", null, EventArgs.Empty));
+                Assert.StartsWith("HISTORY (", Field<TextBox>(harness, "txtSnapshot").Text);
                 Assert.Single(shown);
                 Assert.Contains("tool.sh-", shown[0]);
+                // Back climbs one folder at a time up to the root, each listing the folder it left.
+                for (string path = tool; path != ""; )
+                {
+                    string name = path.Substring(path.LastIndexOf('/') + 1);
+                    path = path.Substring(0, path.LastIndexOf('/'));
+                    Call(harness, "btnBack_Click", null, EventArgs.Empty);
+                    Assert.Equal(path == "" ? "\\" : path, Field<TextBox>(harness, "txtLocation").Text);
+                    Assert.Contains(files.Items.Cast<ListViewItem>(), i => i.Text == name);
+                }
                 harness.Close();
             }
         }

@@ -276,6 +276,10 @@ namespace Wormhole.ServiceEngine
             }
             if (!mm.FirstTime())
             {
+                if (mm.DoBackupNow)
+                {
+                    mm.CheckForChanges();
+                }
                 mm.RotateLogFile();
                 mm.CheckRenames();
             }
@@ -305,7 +309,7 @@ namespace Wormhole.ServiceEngine
         internal bool StartMirror()
         {
             LogicalDrive Redundant = new LogicalDrive();
-            if (Mirroring || !Hardware.GetSingleLogicalDrive(ref Redundant, xMaster.rDeviceID))
+            if (Mirroring || Hardware.GetSingleLogicalDrive(ref Redundant, xMaster.rDeviceID))
             {
                 return false;
             }

@@ -359,9 +359,9 @@ namespace Wormhole.ServiceEngine
                             
 
                             // Each drive letter is classified once per check and cached in the
-                            // good or bad list. A drive whose lookup succeeds is good. A drive
-                            // whose lookup fails is still good when no file system is reported or
-                            // its name contains "csc". Everything else is bad.
+                            // good or bad list. A drive that is not found is good, and so is one
+                            // with no file system reported or one whose name contains "csc".
+                            // Everything else is bad.
                             if (!BadList.Contains(include.Path.Substring(0, 1))
                                 && !GoodList.Contains(include.Path.Substring(0, 1)))
                             {

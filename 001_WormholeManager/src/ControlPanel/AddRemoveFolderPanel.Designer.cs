@@ -130,7 +130,6 @@ namespace Wormhole.Manager.ControlPanel
             // fileSystemBrowser1
             // 
             this.fileSystemBrowser1.BackColor = System.Drawing.Color.White;
-            this.fileSystemBrowser1.BackupLocation = "";
             this.fileSystemBrowser1.Dock = System.Windows.Forms.DockStyle.Fill;
             this.fileSystemBrowser1.Location = new System.Drawing.Point(0, 0);
             this.fileSystemBrowser1.Name = "fileSystemBrowser1";

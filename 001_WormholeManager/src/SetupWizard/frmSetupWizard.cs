@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using Wormhole.Common;
 using Wormhole.Manager.BackupModel;
@@ -183,7 +184,8 @@ namespace Wormhole.Manager.SetupWizard
                     return;
                 }
                 List<XMLModule> modules = BackupPlan.Modules;
-                XMLMaster previous = PreviousPlan();
+                string upper;
+                XMLMaster previous = PreviousPlan(out upper);
                 if (previous != null && previous.ModuleList.Count > 0)
                 {
                     frmKeepPreviousBackupPlan keep = new frmKeepPreviousBackupPlan();
@@ -197,6 +199,15 @@ namespace Wormhole.Manager.SetupWizard
                     if (reuse)
                     {
                         modules = previous.ModuleList;
+                        // The engine continues a module whose results are in the master folder: they come back from the destination.
+                        foreach (XMLModule kept in modules)
+                        {
+                            string results = "\\" + Wormhole.Common.Properties.FileNames.Default.DATA_DIR + "\\" + Wormhole.Common.Properties.FileNames.Default.RESULTS_DIR + "\\" + kept.ModuleName;
+                            if (Directory.Exists(upper + results))
+                            {
+                                WhCopyUtilities.Win32RawCopyDirectory(upper + results, XMLMasterFile.GetMasterPath() + results);
+                            }
+                        }
                     }
                 }
                 // AddModule starts each module and its first backup; a later Start would cancel that backup.
@@ -224,16 +235,17 @@ namespace Wormhole.Manager.SetupWizard
         }
 
         /// <summary>
-        /// The plan kept at the destination by an earlier installation, or null.
+        /// The plan kept at the destination by an earlier installation, or null; upper is the folder that keeps it.
         /// </summary>
-        private static XMLMaster PreviousPlan()
+        private static XMLMaster PreviousPlan(out string upper)
         {
+            upper = null;
             try
             {
                 Wormhole.SystemController.SystemController sc = Wormhole.SystemController.SystemController.Instance;
                 string destination = sc.GetGlobalDestinationPath(sc.GetUNCPath(), sc.GetProcessID(), sc.GetProcessName(), sc.GetDestinationFolder());
                 // The cached master sits in Global\WORMHOLE_SUBDIR, beside the modules' folders.
-                string upper = destination + "\\" + ProductBrandManager.WORMHOLE_SUBDIR;
+                upper = destination + "\\" + ProductBrandManager.WORMHOLE_SUBDIR;
                 XMLMaster master = null;
                 if (!string.IsNullOrEmpty(destination) && XMLMasterFile.CachedMasterFileExists(upper) &&
                     XMLMasterFile.GetCachedMasterFile(upper, out master) == Definitions.ReturnResult.Success)

@@ -208,12 +208,12 @@ namespace Wormhole.Manager.TestHarness
 
                     // A path counts as a file when its last segment contains a dot. No disk check
                     // is made.
-                    if (sourcePath.LastIndexOf(".") > sourcePath.LastIndexOf("\\")) //if dealing with a file
+                    if (sourcePath.LastIndexOf(".") > sourcePath.LastIndexOfAny(new char[] { '\\', '/' })) //if dealing with a file
                     {
                         // For C:\docs\a.txt this gives a.txt, and parentDir becomes
                         // historyPath\C\docs, whose altdata.dat lists that file.
-                        string fileName = sourcePath.Substring(sourcePath.LastIndexOf("\\") + 1, sourcePath.Length - (sourcePath.LastIndexOf("\\") + 1));
-                        string parentDir = historyFullPath.Substring(0, historyFullPath.LastIndexOf("\\"));
+                        string fileName = sourcePath.Substring(sourcePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+                        string parentDir = historyFullPath.Substring(0, historyFullPath.LastIndexOfAny(new char[] { '\\', '/' }));
 
                         //metadata manipulating
                         XMLMetaData parentMetaData = null;
@@ -387,7 +387,7 @@ namespace Wormhole.Manager.TestHarness
             // Cuts at the last separator. C:\docs becomes C:, and the backslash is added back to
             // give C:\, so Back at the root stays at C:\.
             sourcePath = sourcePath.Substring(0, sourcePath.LastIndexOfAny(new char[] { '\\', '/' }));
-            if (sourcePath.IndexOf("\\") == -1)
+            if (sourcePath.IndexOfAny(new char[] { '\\', '/' }) == -1)
                 sourcePath += "\\";
             LoadLocation();
         }

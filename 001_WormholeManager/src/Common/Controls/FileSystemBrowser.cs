@@ -163,7 +163,7 @@ namespace Wormhole.Manager.Common.Controls
             {
                 //First, we add the global destination path - this shouldn't be excludable.
                 if (SystemController.Instance.GetProcessID() != null && SystemController.Instance.GetProcessName() != null)
-                    backupLocation = SystemController.Instance.GetGlobalDestinationPath(SystemController.Instance.GetUNCPath(), SystemController.Instance.GetProcessID(), SystemController.Instance.GetProcessName(), SystemController.Instance.GetDestinationFolder());
+                    backupLocation = SystemController.Instance.GetGlobalDestinationPath(SystemController.Instance.GetUNCPath(), SystemController.Instance.GetProcessID(), SystemController.Instance.GetProcessName(), SystemController.Instance.GetDestinationFolder()).Replace('\\', System.IO.Path.DirectorySeparatorChar);
             }
             catch (Exception ex)
             {
