@@ -197,6 +197,7 @@ namespace Wormhole.Tests
                 File.WriteAllText(EngineHarness.SourceA + "/d.txt", "dee");
                 Thread.Sleep(1500);
                 h.Backup();
+                Assert.Equal(0, h.Results().Last().TotalErrors);
                 Assert.True(File.Exists(h.Latest + "/d.txt"));
                 Assert.False(File.Exists(h.Latest + "/sub/c.txt"));
                 Assert.False(File.Exists(h.Latest + "/sub/b.txt"));

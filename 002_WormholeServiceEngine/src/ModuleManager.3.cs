@@ -237,7 +237,7 @@ namespace Wormhole.ServiceEngine
                 {
                     CurrentMovingItem = ToMove;
                     // Is this a directory
-                    if (ToMove.EndsWith("\\"))
+                    if (ToMove.EndsWith("\\") || ToMove.EndsWith("/"))
                     {
                         if (DeleteDirs)
                         {
