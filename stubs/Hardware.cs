@@ -82,7 +82,9 @@ namespace Wormhole.Common
                 LogicalDrive drive = new LogicalDrive();
                 if (parts[1] == "/" || !virtualTypes.Contains(parts[2]))
                 {
-                    if (!GetSingleLogicalDrive(ref drive, parts[1]))
+                    // The root is "/./": the code joins a DeviceID and what follows with '\' ("C:" + "\" + ...),
+                    // and a path that starts "/\" is a malformed UNC path to Mono.
+                    if (!GetSingleLogicalDrive(ref drive, parts[1] == "/" ? "/./" : parts[1]))
                     {
                         drives.Add(drive);
                     }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Wormhole.Common;
 using Wormhole.Manager;
@@ -103,6 +105,41 @@ namespace Wormhole.Tests
                 Assert.Contains(Engine.GetModuleList(), m => m.ModuleName == "Main Module");
                 LinkTests.PollUntil(() => Engine.GetSnapshotCount("Main Module") == 1);
                 Assert.Contains(Directory.GetFiles(destination, "c.txt", SearchOption.AllDirectories), f => f.Contains("Main Module"));
+            }
+        }
+
+        [Fact]
+        public void WizardDestinationFolderChosenOnTheRootDriveIsThePlansFolder()
+        {
+            using (EngineHarness h = new EngineHarness())
+            {
+                frmSetupWizard wizard = new frmSetupWizard();
+                wizard.Show();
+                SetupWizardBackupDestinationOptions step = wizard.SetupWizardBackupDestinationOptionsControl;
+                typeof(frmSetupWizard).GetMethod("ShowScreen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { step });
+                ListView devices = (ListView)step.Controls.Find("lstDevices", true)[0];
+                for (int i = 0; i < 600 && devices.Items.Count == 0; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(100);
+                }
+                devices.Items.Cast<ListViewItem>().First(i => i.Tag is LogicalDrive && Path.GetFullPath(((LogicalDrive)i.Tag).DeviceID) == "/").Checked = true;
+
+                // The user opens usr, then share under it, and takes that.
+                ScreenTests.Answering(chooser =>
+                {
+                    TreeNode node = chooser.Controls.OfType<TreeView>().Single().Nodes[0];
+                    foreach (string name in new[] { "usr", "share" })
+                    {
+                        node.Expand();
+                        node = node.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == name) ?? node;
+                    }
+                    node.TreeView.SelectedNode = node;
+                }, () => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(step.Controls.Find("btnChooseFolder", true)[0], new object[] { EventArgs.Empty }));
+                step.SaveInput();
+
+                Assert.Equal("usr\\share", BackupPlan.CustomRootPath);
+                wizard.Close();
             }
         }
 

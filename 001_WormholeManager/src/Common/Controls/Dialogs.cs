@@ -235,9 +235,11 @@ namespace Wormhole.Manager.Common.Controls
     public class frmFolderBrowserDialog : BaseDialog
     {
         private TreeView trvFolders;
+        private string selectedPath = "";
 
         /// <summary>
-        /// Shows the root under RootLabel; its subfolders load as they are expanded.
+        /// Shows the root under RootLabel; its subfolders load as they are expanded, each as its parent's path,
+        /// '\' and its name (as "E:\Data\Bk" under "E:\"), which the callers take apart.
         /// </summary>
         public frmFolderBrowserDialog(string RootPath, string RootLabel)
         {
@@ -250,6 +252,13 @@ namespace Wormhole.Manager.Common.Controls
             root.Nodes.Add("");
             trvFolders.SelectedNode = root;
             FinishLayout();
+            FormClosing += new FormClosingEventHandler(frmFolderBrowserDialog_FormClosing);
+        }
+
+        // Under Mono the tree's selection is back at the root once the dialog has closed.
+        private void frmFolderBrowserDialog_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            selectedPath = trvFolders.SelectedNode == null ? "" : trvFolders.SelectedNode.Tag.ToString();
         }
 
         private void trvFolders_BeforeExpand(object sender, TreeViewCancelEventArgs e)
@@ -262,7 +271,7 @@ namespace Wormhole.Manager.Common.Controls
                     if ((dir.Attributes & (FileAttributes.Hidden | FileAttributes.System)) == 0)
                     {
                         TreeNode node = e.Node.Nodes.Add(dir.Name);
-                        node.Tag = dir.FullName;
+                        node.Tag = e.Node.Tag.ToString().TrimEnd('\\') + "\\" + dir.Name;
                         node.Nodes.Add("");
                     }
                 }
@@ -276,7 +285,7 @@ namespace Wormhole.Manager.Common.Controls
         /// <summary>The full path of the selected folder.</summary>
         public string SelectedPath
         {
-            get { return trvFolders.SelectedNode == null ? "" : trvFolders.SelectedNode.Tag.ToString(); }
+            get { return selectedPath; }
         }
     }
 
