@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Wormhole.Common;
 using Wormhole.Manager;
@@ -118,11 +117,7 @@ namespace Wormhole.Tests
                 SetupWizardBackupDestinationOptions step = wizard.SetupWizardBackupDestinationOptionsControl;
                 typeof(frmSetupWizard).GetMethod("ShowScreen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { step });
                 ListView devices = (ListView)step.Controls.Find("lstDevices", true)[0];
-                for (int i = 0; i < 600 && devices.Items.Count == 0; i++)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(100);
-                }
+                ScreenTests.Pump(() => devices.Items.Count > 0);
                 devices.Items.Cast<ListViewItem>().First(i => i.Tag is LogicalDrive && Path.GetFullPath(((LogicalDrive)i.Tag).DeviceID) == "/").Checked = true;
 
                 // The user opens usr, then share under it, and takes that.

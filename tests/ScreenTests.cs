@@ -67,7 +67,7 @@ namespace Wormhole.Tests
         /// <summary>
         /// Runs the message loop until Done (60 s at most).
         /// </summary>
-        private static bool Pump(Func<bool> Done)
+        internal static bool Pump(Func<bool> Done)
         {
             for (int i = 0; i < 600 && !Done(); i++)
             {
