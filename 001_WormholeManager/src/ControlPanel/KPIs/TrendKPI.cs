@@ -448,8 +448,8 @@ namespace Wormhole.Manager.ControlPanel.KPIs
                     this.chart1.ShadingEffect = true;
 
                     this.chart1.TempDirectory = "temp";
-                    chart1.Width = pnlChart.Height;
-                    chart1.Height = pnlChart.Width;
+                    chart1.Width = pnlChart.Width;
+                    chart1.Height = pnlChart.Height;
 
                     this.chart1.LegendBox.Visible = false;
 
