@@ -27,6 +27,10 @@ namespace Wormhole.Manager.ControlPanel
         frmSearchResultsPanel frmSearchPanel = new frmSearchResultsPanel();
         string lastModule = "";
 
+        // The worker that is running the search on the current thread.
+        [ThreadStatic]
+        static BackgroundWorker currentSearchWorker;
+
         #region Properties
 
         public TextBox SearchBox { get { return txtSearch; } }
@@ -566,6 +570,7 @@ namespace Wormhole.Manager.ControlPanel
         private void bgwSearchThread_DoWork(object sender, DoWorkEventArgs e)
         {
             String sQueryString = e.Argument.ToString();
+            currentSearchWorker = (BackgroundWorker)sender;
 
             Console.WriteLine("____________________________________________________________________");
             foreach (XMLModule mod in SystemController.SystemController.Instance.GetModuleList())
@@ -638,7 +643,7 @@ namespace Wormhole.Manager.ControlPanel
                 // Cancellation is checked when each folder is entered. After a cancel, the files
                 // in the folder already being scanned are still reported, without the delay, and
                 // the recursion then returns at the next folder.
-                if (bgwSearchThread.CancellationPending)
+                if (currentSearchWorker.CancellationPending)
                 {
                     return;
                 }
@@ -670,14 +675,14 @@ namespace Wormhole.Manager.ControlPanel
                             // Each match waits 50 ms before it is reported, so reports arrive at
                             // most about 20 per second. For example, 100 matches take at least 5
                             // seconds.
-                            if (!bgwSearchThread.CancellationPending)
+                            if (!currentSearchWorker.CancellationPending)
                             {
                                 // Hang around a while
                                 Thread.Sleep(50);
                             }
 
                             ResultObject rsoItem = new ResultObject(new FileInfo(file), xModule, xModuleInclude);
-                            bgwSearchThread.ReportProgress(0, rsoItem);
+                            currentSearchWorker.ReportProgress(0, rsoItem);
                         }
 
                     }
@@ -805,6 +810,10 @@ namespace Wormhole.Manager.ControlPanel
         /// </summary>
         private void bgwSearchThread_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
+            if (sender != bgwSearchThread)
+            {
+                return;
+            }
             try
             {
                 // Add Result
@@ -834,6 +843,10 @@ namespace Wormhole.Manager.ControlPanel
 
         private void bgwSearchThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (sender != bgwSearchThread)
+            {
+                return;
+            }
             try
             {
                 SearchProgressBar.Visible = false;
