@@ -459,7 +459,10 @@ namespace Wormhole.Manager.SetupWizard
                         module.ShadowCopy = false;
                         module.Details.ContinueWithSnapshotFail = false;
                         BackupModel.BackupPlan.Modules.Add(module);
-                        BackupModel.BackupPlan.IncludeList.Add(PathTools.PreparePath(module.ModuleName));
+                        foreach (XMLInclude moduleInclude in module.IncludeList)
+                        {
+                            BackupModel.BackupPlan.IncludeList.Add(PathTools.PreparePath(moduleInclude.Path));
+                        }
                     }
                 }
             }
