@@ -249,7 +249,14 @@ namespace Wormhole.Manager.SetupWizard
 					return;
 				}
 				lblFrequency.Text = string.Format("{0} hour{1} AND each time I connect my backup drive.", num, (num == 1) ? "" : "s");
+				return;
 			}
+			if (frequencies == Frequencies.Nightly)
+			{
+				lblFrequency.Text = "night.";
+				return;
+			}
+			lblFrequency.Text = "(There are custom backup schedules set.  Click Advanced Settings to view them.)";
 		}
 
 		private void AddInclude(string ModuleName, string FolderPath)
