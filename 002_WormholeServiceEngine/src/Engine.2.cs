@@ -62,10 +62,10 @@ namespace Wormhole.ServiceEngine
 						}
 					} else 
 					{
-						// Searches at most six days ahead of today's slot. A schedule that runs
-						// only on today's weekday, once today's time has passed, adds no entry and
-						// can end in -1.
-						int DayAddCount = 6;
+						// Searches up to seven days ahead of today's slot, so a schedule that runs
+						// only on today's weekday, once today's time has passed, gets next week's
+						// slot.
+						int DayAddCount = 7;
 						while(DayAddCount > 0)
 						{
 							_Time = _Time.AddDays(1);
@@ -122,13 +122,13 @@ namespace Wormhole.ServiceEngine
 			//DEFAULTS
 			if(_Frequency == Definitions.Frequencies.UseDefault)
 			{
-				// Only the frequency and hours are replaced here. TriggeredHour stays at MinValue,
-				// so a default of OnceDaily or TwiceDaily works against midnight and not
-				// DefaultHour1 or DefaultHour2.
+				// Only the frequency and hours are replaced here. The checks below then set
+				// TriggeredHour from DefaultHour1 or DefaultHour2.
 				_Frequency = xMaster.DefaultFrequency;
 				Hour1 = xMaster.DefaultHour1;
 				Hour2 = xMaster.DefaultHour2;
-			} else if(_Frequency == Definitions.Frequencies.OnceDaily)
+			}
+			if(_Frequency == Definitions.Frequencies.OnceDaily)
 			{
 				TriggeredHour = Hour1;
 			} else if(_Frequency == Definitions.Frequencies.TwiceDaily)
