@@ -143,7 +143,7 @@ namespace Wormhole.ServiceEngine
                 }
 
                 // check whether the redundant is on a simpler filesystem
-                if (RedundantDestDrive.FileSystem == "FAT")
+                if (RedundantDestDrive.FileSystem.StartsWith("FAT") || RedundantDestDrive.FileSystem == "exFAT")
                 {
                     //destination does not support advanced copy
                     blnDestDestSameFilesystem = true;
