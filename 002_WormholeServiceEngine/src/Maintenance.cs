@@ -273,9 +273,9 @@ namespace Wormhole.ServiceEngine
         }
 
         /// <summary>
-        /// Returns the bytes freed by deleting the oldest live snapshot. It returns 0 when the
-        /// store delete fails, after the cache is reloaded, and -1 when no snapshot qualifies. The
-        /// size loop stops only on -1.
+        /// Returns the bytes freed by deleting the oldest live snapshot. It returns -1 when the
+        /// store delete fails (after the cache is reloaded) or when no snapshot qualifies. The
+        /// size loop stops on -1.
         /// </summary>
         private long MarkOldestForMaintenance(string ModuleName)
         {
@@ -314,7 +314,7 @@ namespace Wormhole.ServiceEngine
                 {
                     FTRACE("EXCEPTION IN DELETE SINGLE TIMESTAMP: " + Ex.Message + ", " + Ex.StackTrace);
                     GetFullSnapshotList();
-                    return 0;
+                    return -1;
                 }
             }
             else
@@ -583,9 +583,8 @@ namespace Wormhole.ServiceEngine
                                             long SizeToDelete = TotalSize - AllowedSpace;
 
                                             // Each pass removes one snapshot and subtracts its
-                                            // reported size. A return of 0 after a failed delete
-                                            // does not reduce the excess, and the loop keeps
-                                            // trying until -1.
+                                            // reported size. A failed delete returns -1, which
+                                            // ends the loop until the next trim request.
                                             while (SizeToDelete > 0)
                                             {
                                                 FTRACE("Exceeded Size = " + SizeToDelete);
