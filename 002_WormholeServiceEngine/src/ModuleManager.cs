@@ -225,7 +225,7 @@ namespace Wormhole.ServiceEngine
                         LOG(Verb.High, "First time because file does not exist: " + CrashPath);
                     }
                     LOG(Verb.High, "First time because destpath does not exist");
-                    return false;
+                    return true;
                 }
             }
         }
