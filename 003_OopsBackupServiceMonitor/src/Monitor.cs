@@ -104,7 +104,16 @@ namespace OopsBackup.ServiceMonitor
                 Process[] processes = Process.GetProcessesByName(ProductBrandManager.ServiceExecutableName);
                 foreach(Process p in processes)
                 {
-                    p.PriorityClass = ProcessPriorityClass.BelowNormal;
+                    try
+                    {
+                        p.PriorityClass = ProcessPriorityClass.BelowNormal;
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                    }
                 }
             }
         }
