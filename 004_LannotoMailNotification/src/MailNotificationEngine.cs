@@ -243,8 +243,8 @@ namespace Lannoto.MailNotification
         private static void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // The timer is turned off while this runs so a slow serialize or send cannot overlap
-            // the next tick. Any exception skips the re-enable at the end, so after an error the
-            // timer stays off until EnableNotifications runs again.
+            // the next tick. After an exception the catch block turns the timer back on, so the
+            // next tick still runs.
             try
             {
                 //if its sending skip
@@ -341,6 +341,8 @@ namespace Lannoto.MailNotification
             catch (Exception ex)
             {
                 LogProvider.WriteToLog("Cannot fire Notification Timer.  ERROR:" + ex.Message);
+                //renable the timer
+                timer.Enabled = true;
             }
         }
         /// <summary>
