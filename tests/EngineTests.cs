@@ -45,6 +45,26 @@ namespace Wormhole.Tests
             }
         }
 
+        [Fact]
+        public void ScheduledModuleIsDueAtNextWeeksSlotOrAtTheDefaultHour()
+        {
+            using (EngineHarness h = new EngineHarness())
+            {
+                DateTime now = DateTime.Now;
+                h.Module.InternalModule.Frequency = Definitions.Frequencies.Schedule;
+                h.Module.InternalModule.Schedules.Add(new Schedule { StartHour = now.Hour, Days = { now.DayOfWeek } });
+                Assert.InRange((int)h.Call("GetNextTime", 0), 6 * 24 * 60, 7 * 24 * 60);
+
+                XMLMaster master = h.Field<XMLMaster>(h.Engine, "xMaster");
+                master.DefaultFrequency = Definitions.Frequencies.OnceDaily;
+                master.DefaultHour1 = new DateTime(1, 1, 1, now.Hour == 23 ? 22 : 23, 0, 0);
+                h.Module.InternalModule.Frequency = Definitions.Frequencies.UseDefault;
+                DateTime due = now.Date.AddHours(master.DefaultHour1.Hour);
+                int minutes = (int)due.AddDays(due <= now ? 1 : 0).Subtract(now).TotalMinutes;
+                Assert.InRange((int)h.Call("GetNextTime", 0), minutes - 1, minutes + 1);
+            }
+        }
+
         /// <summary>
         /// Two backups, the second with a changed a.txt and a new later.txt; returns the time of the first.
         /// </summary>
