@@ -163,7 +163,7 @@ namespace Wormhole.ServiceEngine
                         true,
                             7012,
                         Excep);
-                    a(this, OSCE);
+                    RaiseStatusChanged(this, OSCE);
                 }
             }
 
@@ -185,7 +185,7 @@ namespace Wormhole.ServiceEngine
                     true,
                         7011,
                     null);
-                a(this, OSCE);
+                RaiseStatusChanged(this, OSCE);
             }
             else
             {
@@ -197,7 +197,7 @@ namespace Wormhole.ServiceEngine
                     true,
                         7010,
                     null);
-                a(this, OSCE);
+                RaiseStatusChanged(this, OSCE);
             }
 
             // TookCheckYet is cleared for every watcher error so that the state is checked again.

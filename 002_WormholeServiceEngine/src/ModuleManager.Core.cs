@@ -30,7 +30,7 @@ namespace Wormhole.ServiceEngine
         /// <summary>
         /// Raises the status event when someone listens.
         /// </summary>
-        private void a(object sender, OnStatusChangedEventArgs e)
+        private void RaiseStatusChanged(object sender, OnStatusChangedEventArgs e)
         {
             OnStatusChanged Handler = StatusDelegate;
             if (Handler != null)
@@ -65,7 +65,7 @@ namespace Wormhole.ServiceEngine
             LOG(IsError ? Verb.High : Verb.Low, Method + ": " + ErrorNo + " " + StatusMessages.TranslateError(ErrorNo) + ", " + NewStatus
                 + (ExtraInfo == null ? "" : ", " + ExtraInfo) + (Ex == null ? "" : ", " + Ex.Message));
 
-            a(this, new OnStatusChangedEventArgs((StatusType)Severity, InternalModule.ModuleName, Method, ExtraInfo, true, ErrorNo, Ex));
+            RaiseStatusChanged(this, new OnStatusChangedEventArgs((StatusType)Severity, InternalModule.ModuleName, Method, ExtraInfo, true, ErrorNo, Ex));
         }
 
         /// <summary>
