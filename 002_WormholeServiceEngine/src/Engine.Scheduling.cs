@@ -451,9 +451,8 @@ namespace Wormhole.ServiceEngine
 										WriteToLog((int)Definitions.Errors.INFORMATION,MethodBase.GetCurrentMethod().Name,i,  (int)Definitions.Errors.MSG_HAS_NEVER_INITIALISED);
 									} else if(ModuleManagerList[i].InternalModule.IncludeList[0].LatestDestPath != "")
 									{
-										// Substring(0, 3) takes a drive root such as "E:\" and
-										// needs a path of at least three characters. A shorter
-										// path throws and is caught by the empty catch.
+										// Path.GetPathRoot takes the drive root, such as "E:\",
+										// to see whether the destination drive is attached.
 										if(Directory.Exists(Path.GetPathRoot(ModuleManagerList[i].InternalModule.IncludeList[0].LatestDestPath)))
 										{
 											WriteToLog((int)Definitions.Errors.INFORMATION,MethodBase.GetCurrentMethod().Name,i,  (int)Definitions.Errors.MSG_HAS_PREVIOUS_AND_IS_ATTACHED);

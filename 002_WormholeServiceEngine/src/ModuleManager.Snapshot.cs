@@ -576,8 +576,8 @@ namespace Wormhole.ServiceEngine
                                             else
                                             {
                                                 // Drive presence is checked here through its root,
-                                                // the first three characters such as "E:\", in the
-                                                // same way LatestDriveExists is used elsewhere.
+                                                // such as "E:\", in the same way LatestDriveExists
+                                                // is used elsewhere.
                                                 if (!Directory.Exists(Path.GetPathRoot(InternalModule.IncludeList[0].LatestDestPath)))
                                                 {
                                                     Deleted = true;

@@ -188,8 +188,8 @@ namespace Wormhole.ServiceEngine
             }
             else
             {
-                // The first three characters are taken as a drive root such as "D:\". IncludeList
-                // must be non-empty and the path at least three characters long.
+                // The path's root, such as "D:\", is taken as the drive. IncludeList must be
+                // non-empty.
                 return Directory.Exists(Path.GetPathRoot(this.InternalModule.IncludeList[0].LatestDestPath));
             }
         }
