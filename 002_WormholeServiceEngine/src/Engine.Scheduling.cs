@@ -607,9 +607,9 @@ namespace Wormhole.ServiceEngine
 							case Definitions.Frequencies.EveryFrequencyMinutes :
 							{
 								TimeSpan _Diff = System.DateTime.Now.Subtract(ModuleManagerList[i].PreviousAutoSnapshotTime);
-								TimeSpan _Frequency1 = System.TimeSpan.FromMinutes((double)ModuleManagerList[i].InternalModule.FrequencyHoursOrMinutes);
+								TimeSpan _Interval = System.TimeSpan.FromMinutes((double)ModuleManagerList[i].InternalModule.FrequencyHoursOrMinutes);
 
-								if(_Diff.CompareTo(_Frequency1) >= 0)
+								if(_Diff.CompareTo(_Interval) >= 0)
 								{
 									WriteToLog((int)Definitions.Errors.INFORMATION,MethodBase.GetCurrentMethod().Name,i,  (int)Definitions.Errors.MSG_IS_BACKOFF_OR_AUTO);
 									JobList.Add(i);
@@ -628,9 +628,9 @@ namespace Wormhole.ServiceEngine
 								if(_DateTime.Minute == 0)
 								{
 									TimeSpan _Diff = System.DateTime.Now.Subtract(ModuleManagerList[i].PreviousAutoSnapshotTime);
-									TimeSpan _Frequency1 = System.TimeSpan.FromHours((double)ModuleManagerList[i].InternalModule.FrequencyHoursOrMinutes);
+									TimeSpan _Interval = System.TimeSpan.FromHours((double)ModuleManagerList[i].InternalModule.FrequencyHoursOrMinutes);
 
-									if(_Diff.CompareTo(_Frequency1) >= 0)
+									if(_Diff.CompareTo(_Interval) >= 0)
 									{
 										WriteToLog((int)Definitions.Errors.INFORMATION,MethodBase.GetCurrentMethod().Name,i,  (int)Definitions.Errors.MSG_IS_BACKOFF_OR_AUTO);
 										JobList.Add(i);

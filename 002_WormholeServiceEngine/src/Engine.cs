@@ -259,12 +259,12 @@ namespace Wormhole.ServiceEngine
                             sfErrorFile = null;
 
                             // Log a maximum of 10 of these errors to the event log..
-                            int iI = 0;
+                            int LoggedCount = 0;
                             foreach (string e in list_SyncErrors)
                             {
                                 // Caps event-log entries at 10 per run. Every error is still
                                 // written to the file above.
-                                if (++iI > 10) break;
+                                if (++LoggedCount > 10) break;
                                 ModuleManagerList[0].UpdateStatus(1,
                                         MethodBase.GetCurrentMethod().Name,
                                         null,

@@ -354,7 +354,7 @@ namespace Wormhole.ServiceEngine
                         if (Directory.Exists(include.Path))
                         {
 
-                            LogicalDrive FSGuy = new LogicalDrive();
+                            LogicalDrive IncludeDrive = new LogicalDrive();
 
                             
 
@@ -366,10 +366,10 @@ namespace Wormhole.ServiceEngine
                                 && !GoodList.Contains(include.Path.Substring(0, 1)))
                             {
 
-                                if (Hardware.GetSingleLogicalDrive(ref FSGuy, include.Path.Substring(0, 1) + ":"))
+                                if (Hardware.GetSingleLogicalDrive(ref IncludeDrive, include.Path.Substring(0, 1) + ":"))
                                     GoodList.Add(include.Path.Substring(0, 1));
                                 else
-                                    if (FSGuy.FileSystem == null || FSGuy.FileSystem == "" || FSGuy.FileSystem.IndexOf("csc", StringComparison.OrdinalIgnoreCase) > -1)
+                                    if (IncludeDrive.FileSystem == null || IncludeDrive.FileSystem == "" || IncludeDrive.FileSystem.IndexOf("csc", StringComparison.OrdinalIgnoreCase) > -1)
                                         GoodList.Add(include.Path.Substring(0, 1));
                                     else
                                         BadList.Add(include.Path.Substring(0, 1));

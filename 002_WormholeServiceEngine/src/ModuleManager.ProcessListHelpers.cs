@@ -371,31 +371,31 @@ namespace Wormhole.ServiceEngine
             //Get all the files in the temp directory for the current backupset
             string[] FilesInTemp = Directory.GetFiles(DestinationFolder, FileName + "*");
 
-            bool ifoldfoundnosig = false;
-            bool ifoldandsigfound = false;
+            bool OldFileFound = false;
+            bool SigFileFound = false;
 
             foreach (string File in FilesInTemp)
             {
                 //First see if there is a file with the same name ( an old file)
                 if (WhCopyUtilities.PathGetFileName(File) == FileName) //old sig file that didnt finish its job
                 {
-                    ifoldfoundnosig = true;
+                    OldFileFound = true;
                     OldFileName = DestinationFolder + FileName;
                 }
                 //Then see if there is a file with the same name and the csdsig extension
                 if (WhCopyUtilities.PathGetFileName(File) == FileName + ".csdsig")
                 {
-                    ifoldandsigfound = true;
+                    SigFileFound = true;
                     SigFileName = DestinationFolder + FileName + ".csdsig";
                 }
             }
 
             // True requires both the bare file and its ".csdsig" file. With only the signature
             // present, SigFileName is still set but the result is false.
-            if (ifoldfoundnosig)
+            if (OldFileFound)
             {
                 //If we also found the sig file then we can continue to generate the signature
-                if (ifoldandsigfound)
+                if (SigFileFound)
                     return true;
             }
             //At this point we did not find any sig file, but we did find an old file, or we did not even find any old file

@@ -679,7 +679,7 @@ namespace Wormhole.ServiceEngine
                         LOG(Verb.Low, "PurePathToHistory: " + PurePathToHistory);
 
                         // first simulation then deletion
-                        for (int xCount1 = 0; xCount1 < 2; xCount1++)
+                        for (int Pass = 0; Pass < 2; Pass++)
                         {
                             // The outer loop runs twice over the same operations. Pass 0 only
                             // simulates the deletes and records consistency entries. Pass 1 does
@@ -705,7 +705,7 @@ namespace Wormhole.ServiceEngine
 
                                         LOG(Verb.High, "TVO path: " + Item.Path + ", Destination path: " + TempPath);
 
-                                        if (xCount1 == 0)
+                                        if (Pass == 0)
                                         {
                                             // In the simulation pass, directory deletes are only
                                             // run when they have exceptions. A plain delete is
@@ -788,7 +788,7 @@ namespace Wormhole.ServiceEngine
                                         {
                                             if (Item.Exception_Pattern.Count == 0)
                                             {
-                                                if (xCount1 == 0)
+                                                if (Pass == 0)
                                                     xConsistency.ConsEntries.Add(new XMLConsistencyEntry(ConsistencyTrace.Move, TempPath, "", new List<string>(), PreviousSnapshotTime));
                                                 else
                                                 {
@@ -833,7 +833,7 @@ namespace Wormhole.ServiceEngine
                                         }
 
 
-                                        if (xCount1 == 0)
+                                        if (Pass == 0)
                                         {
                                             LOG(Verb.High, "Deleting (simulation)");
                                             bool tempFatalErrors = false;
@@ -941,7 +941,7 @@ namespace Wormhole.ServiceEngine
                                     }
                                     return;
                                 }
-                                else if ((xCount1 != 0) && (MoveFilesToHistory(MovedItems, PurePathToLatest, PurePathToHistory, true, xSnapshotErrors) == ReturnResult.Failure))
+                                else if ((Pass != 0) && (MoveFilesToHistory(MovedItems, PurePathToLatest, PurePathToHistory, true, xSnapshotErrors) == ReturnResult.Failure))
                                 {
                                     Exception ex = null;
                                     foreach (XMLError CheckError in xSnapshotErrors.SnapshotErrors)
