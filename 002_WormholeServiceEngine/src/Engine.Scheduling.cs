@@ -173,7 +173,7 @@ namespace Wormhole.ServiceEngine
 				case Definitions.Frequencies.EveryFrequencyMinutes:
 				case Definitions.Frequencies.BackoffMinutes:
 				{
-					DateTime MinutesTime = ModuleManagerList[JobNumber].PreviousAutoSnapshotTime.AddMinutes((double)ModuleManagerList[JobNumber].InternalModule.FrequencyHoursOrMinutes);
+					DateTime MinutesTime = ModuleManagerList[JobNumber].PreviousAutoSnapshotTime.AddMinutes(ModuleManagerList[JobNumber].InternalModule.FrequencyHoursOrMinutes);
 					// An overdue job is due now, which gives 0 before the blocked-window check.
 					if(TimeNow > MinutesTime)
 					{
@@ -194,7 +194,7 @@ namespace Wormhole.ServiceEngine
 				case Definitions.Frequencies.EveryXHours:
 				case Definitions.Frequencies.BackoffHours:
 				{
-					DateTime HoursMinsTime = ModuleManagerList[JobNumber].PreviousAutoSnapshotTime.AddHours((double)ModuleManagerList[JobNumber].InternalModule.FrequencyHoursOrMinutes);
+					DateTime HoursMinsTime = ModuleManagerList[JobNumber].PreviousAutoSnapshotTime.AddHours(ModuleManagerList[JobNumber].InternalModule.FrequencyHoursOrMinutes);
 					// Rounds the due time up to the next full hour. For example, a previous run at
 					// 09:20 with a 3-hour interval gives 12:20, which becomes 13:00.
 					if(HoursMinsTime.Minute != 0)
@@ -607,7 +607,7 @@ namespace Wormhole.ServiceEngine
 							case Definitions.Frequencies.EveryFrequencyMinutes :
 							{
 								TimeSpan _Diff = System.DateTime.Now.Subtract(ModuleManagerList[i].PreviousAutoSnapshotTime);
-								TimeSpan _Interval = System.TimeSpan.FromMinutes((double)ModuleManagerList[i].InternalModule.FrequencyHoursOrMinutes);
+								TimeSpan _Interval = System.TimeSpan.FromMinutes(ModuleManagerList[i].InternalModule.FrequencyHoursOrMinutes);
 
 								if(_Diff.CompareTo(_Interval) >= 0)
 								{
@@ -628,7 +628,7 @@ namespace Wormhole.ServiceEngine
 								if(_DateTime.Minute == 0)
 								{
 									TimeSpan _Diff = System.DateTime.Now.Subtract(ModuleManagerList[i].PreviousAutoSnapshotTime);
-									TimeSpan _Interval = System.TimeSpan.FromHours((double)ModuleManagerList[i].InternalModule.FrequencyHoursOrMinutes);
+									TimeSpan _Interval = System.TimeSpan.FromHours(ModuleManagerList[i].InternalModule.FrequencyHoursOrMinutes);
 
 									if(_Diff.CompareTo(_Interval) >= 0)
 									{

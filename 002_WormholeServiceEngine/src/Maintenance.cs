@@ -514,7 +514,7 @@ namespace Wormhole.ServiceEngine
                                     if (LatestValidCompletion != DateTime.MinValue)
                                     {
                                         //Calculate the date that is > than x days
-                                        DateTime DeleteBefore = LatestValidCompletion.Subtract(TimeSpan.FromDays((double)xModule.Details.TrimSnapshotsTime));
+                                        DateTime DeleteBefore = LatestValidCompletion.Subtract(TimeSpan.FromDays(xModule.Details.TrimSnapshotsTime));
                                         FTRACE("Calculated Delete Before date as " + DeleteBefore.ToString());
 
                                         //if snapshots have been deleted correctly it will return ok
@@ -684,7 +684,7 @@ namespace Wormhole.ServiceEngine
                             // because the 9-minute offset hits it.
                             for ( int i = 1; i < 16; i++ )
                             {
-                                if (CheckMaintenanceMatch(xModule.Schedules, CurrentTime.Subtract(TimeSpan.FromMinutes((double) i) )))
+                                if (CheckMaintenanceMatch(xModule.Schedules, CurrentTime.Subtract(TimeSpan.FromMinutes(i) )))
                                 {
                                     ScheduleMatch = true;
                                     break;
