@@ -58,7 +58,6 @@ namespace Wormhole.Manager.ControlPanel
             }
             fileSystemBrowser1.SpecialFolderList.Clear();
 
-            // APP-874 Special Folders Ordering
             if (SystemController.SystemController.Instance.GetModuleList().Count == 0)
             {
                 // With no modules yet the defaults are registered fresh; otherwise the stored ones
@@ -67,7 +66,6 @@ namespace Wormhole.Manager.ControlPanel
             }
             else
             {
-                // APP-874 Nested module folders are not detected correctly after restart
                 fileSystemBrowser1.ReloadDefaultExcludes();
             }
 
@@ -106,7 +104,7 @@ namespace Wormhole.Manager.ControlPanel
                     if (!fileSystemBrowser1.SpecialFolderList.ContainsKey(Module.ModuleName) && Module.IncludeList.Count > 0)
                     {
                         fileSystemBrowser1.SpecialFolderList.Add(Module.ModuleName, Module.IncludeList[0].Path);
-                        //APP-1607 Make sure special folders are not inside their own exclusion list.
+                        //Make sure special folders are not inside their own exclusion list.
                         if (fileSystemBrowser1.ExcludeList.Contains(Module.IncludeList[0].Path))
                         {
                             // Save adds each special folder path that lies under a main include to
@@ -291,7 +289,6 @@ namespace Wormhole.Manager.ControlPanel
         /// </summary>
         private void Save()
         {
-            // FogBugz 4426 - Adding support for special folder module settings
             SystemController.MessageEventArgs e = null;
             // If the chosen drive cannot be read, the destination check is skipped and saving
             // continues.
@@ -314,7 +311,7 @@ namespace Wormhole.Manager.ControlPanel
                 return;
             }
 
-            // FogBugz 3680 Adding check if selected network drive credentials are valid
+            // Check that the selected network drive credentials are valid
             if (!fileSystemBrowser1.MapNetworkDrives())
             {
                 // On false Save stops here without a message of its own.
@@ -325,7 +322,7 @@ namespace Wormhole.Manager.ControlPanel
             // does.
             fileSystemBrowser1.PrepareSpecialFolderPaths();
             Dictionary<string, Wormhole.Common.XMLModule> addedModules = new Dictionary<string, Wormhole.Common.XMLModule>();
-            List<Wormhole.Common.XMLModule> modulesToUpdate = new List<Wormhole.Common.XMLModule>(); // APP-660
+            List<Wormhole.Common.XMLModule> modulesToUpdate = new List<Wormhole.Common.XMLModule>();
 
             // Every existing module is emptied and queued before includes are sorted. A module
             // that gets no include below keeps an empty IncludeList and is removed in the update
@@ -339,7 +336,6 @@ namespace Wormhole.Manager.ControlPanel
             }
             List<Wormhole.Common.LogicalDrive> logicalDriveList = new List<Wormhole.Common.LogicalDrive>();
             SystemController.SystemController.Instance.ListLogicalDrives(ref logicalDriveList);
-            // APP-2535
             List<Wormhole.Common.LogicalDrive> logicalDriveListWeak = new List<Wormhole.Common.LogicalDrive>();
             try
             {
@@ -443,7 +439,7 @@ namespace Wormhole.Manager.ControlPanel
                     Wormhole.UICommon.UILogProvider.WriteToLog("Include not added to XMLMaster because it already exists: " + cdi.FullName);
                 }
 
-                // APP-992 Using PlusMinus system as a fall-back. It will re-check for nested exclusions in second-order modules as well.
+                // Using PlusMinus system as a fall-back. It will re-check for nested exclusions in second-order modules as well.
 
                 //Now that everything's from the special folders is moved into their modules, add all the exclusions that are contained
                 //within this include into the module
@@ -532,7 +528,6 @@ namespace Wormhole.Manager.ControlPanel
                         if (toBeAdded) TargetModule.ExcludeList.Add(FileExclude);
                     }
                 }
-                // End: APP-992
             }
             //Make sure Main Module always exists
             if (!addedModules.ContainsKey("Main Module") || addedModules["Main Module"].IncludeList.Count == 0)
@@ -543,7 +538,6 @@ namespace Wormhole.Manager.ControlPanel
                 return;
             }
 
-            // APP-616
             List<Wormhole.Common.XMLModule> currentlyPresentModules = SystemController.SystemController.Instance.GetModuleList();
             // Names taken before the loop decide whether each queued module is updated in place or
             // added as new.
