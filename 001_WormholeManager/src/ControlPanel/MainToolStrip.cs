@@ -778,7 +778,7 @@ namespace Wormhole.Manager.ControlPanel
         {
             MessageEventArgs messageArgs = null;
 
-            //Force caption change, because Platform.DoEvents doesn't work on the toolstrip
+            //Force caption change, because Application.DoEvents doesn't work on the toolstrip
             btnAbort.Caption = "Aborting...";
             // DoEvents lets the new caption paint before the synchronous abort calls below hold
             // the UI thread. It also runs any queued messages first, including pending
