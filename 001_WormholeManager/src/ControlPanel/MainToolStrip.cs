@@ -303,7 +303,7 @@ namespace Wormhole.Manager.ControlPanel
                         {
                             List<ModuleButtons> myButtons = SystemController.Instance.AllowedButtons(myModule.ModuleName);
                             //First add all modulebuttons to wildcard list
-                            for (int i = 0; i <= 14; i++)
+                            for (int i = (int)ModuleButtons.BrowseFiles; i <= (int)ModuleButtons.UndoRestore; i++)
                             {
                                 wildCards.Add((ModuleButtons)i);
                             }
