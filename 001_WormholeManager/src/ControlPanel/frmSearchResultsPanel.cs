@@ -363,7 +363,7 @@ namespace Wormhole.Manager.ControlPanel
                 {
                     // Select the latest - it's the first item in the list
                     if (resultsCol.ResultsList.Count > 0)
-                        UISystemController.ActiveSnapshot = ((XMLResults)resultsCol.ResultsList[0]);
+                        UISystemController.ActiveSnapshot = resultsCol.ResultsList[0];
                 }
 
                 if (ResultSelected != null)
