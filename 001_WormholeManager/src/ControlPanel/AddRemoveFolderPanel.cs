@@ -568,12 +568,11 @@ namespace Wormhole.Manager.ControlPanel
                     else
                     {
                         //Remove module
-                        Wormhole.Common.XMLModule tmpModuleForRemoval = tmpModule;
-                        if (SystemController.SystemController.Instance.CleanLogFile(tmpModuleForRemoval.ModuleName, false, out e) == Wormhole.Common.Definitions.ReturnResult.FAILURE)
+                        if (SystemController.SystemController.Instance.CleanLogFile(tmpModule.ModuleName, false, out e) == Wormhole.Common.Definitions.ReturnResult.FAILURE)
                         {
-                            Console.WriteLine("Cannot clean module log file: " + tmpModuleForRemoval.ModuleName);
+                            Console.WriteLine("Cannot clean module log file: " + tmpModule.ModuleName);
                         }
-                        if (SystemController.SystemController.Instance.RemoveModule(tmpModuleForRemoval.ModuleName, true, out e) == Wormhole.Common.Definitions.ReturnResult.FAILURE)
+                        if (SystemController.SystemController.Instance.RemoveModule(tmpModule.ModuleName, true, out e) == Wormhole.Common.Definitions.ReturnResult.FAILURE)
                         {
                             UICommon.frmWhDialogBox b = new UICommon.frmWhDialogBox(e);
                             b.ShowDialog(this);
