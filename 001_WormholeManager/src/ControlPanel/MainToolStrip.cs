@@ -21,19 +21,19 @@ namespace Wormhole.Manager.ControlPanel
         #region eventhandlers
 
         /// <summary>
-        /// Custom accessors store subscribers in h. Both Browse and Manage raise this event, and
-        /// ToggleButtons picks which of the two is visible from
+        /// Custom accessors store subscribers in showBrowserHandlers. Both Browse and Manage raise
+        /// this event, and ToggleButtons picks which of the two is visible from
         /// UISystemController.ControlPanelMode.
         /// </summary>
         public event EventHandler ShowBrowserEvent
         {
             add
             {
-                this.h += value;
+                this.showBrowserHandlers += value;
             }
             remove
             {
-                this.h -= value;
+                this.showBrowserHandlers -= value;
                 return;
             }
         }
@@ -47,7 +47,7 @@ namespace Wormhole.Manager.ControlPanel
         /// computed flag is false.
         /// </summary>
         private bool prevbrowse = true, prevbackup = true, prevabort = true, prevenable = true, prevdisable = true, prevmanage = true;
-        private EventHandler h;
+        private EventHandler showBrowserHandlers;
         private bool postponeAvailable = false;
         private bool layoutSuspended = false;
         private frmControlPanel controlPanelForm;
@@ -751,17 +751,17 @@ namespace Wormhole.Manager.ControlPanel
             if (myModules.Count > 0)
             {
                 int modInc = 0;
-                MessageEventArgs mod = null;
+                MessageEventArgs messageArgs = null;
                 foreach (string myModule in myModules)
                 {
                     modInc++;
                     // The second argument is true only for the last module. Example: with three
                     // modules the calls pass false, false, true.
-                    if (SystemController.Instance.StartSnapshot(myModule, modInc == myModules.Count, out mod) != ReturnResult.Passed)
+                    if (SystemController.Instance.StartSnapshot(myModule, modInc == myModules.Count, out messageArgs) != ReturnResult.Passed)
                     {
                         // A failure shows a dialog and the loop continues with the next module.
                         // The wait cursor is only started after a successful start.
-                        frmWhDialogBox f = new frmWhDialogBox(mod);
+                        frmWhDialogBox f = new frmWhDialogBox(messageArgs);
                         f.ShowDialog(this);
                         f.Dispose();
                     }
@@ -840,9 +840,9 @@ namespace Wormhole.Manager.ControlPanel
             
             // Both btnBrowse and btnManage are wired to this handler. With no subscriber the click
             // does nothing.
-            if (this.h != null)
+            if (this.showBrowserHandlers != null)
             {
-                this.h(this, new EventArgs());
+                this.showBrowserHandlers(this, new EventArgs());
             }
         }
 
