@@ -270,11 +270,11 @@ namespace Wormhole.Manager.ControlPanel.SettingsControl
                 set.Value.SaveSettings();
 
                 SystemController.MessageEventArgs result = null;
-                XMLModule xmlFileNotes = set.Value.XMLModule;
+                XMLModule module = set.Value.XMLModule;
                 // Only the last module's call passes true, so the system controller can tell the
                 // final module of this save apart from the earlier ones. With three modules, idx
                 // runs 1, 2, 3 and only the third call gets true.
-                if (SystemController.SystemController.Instance.ModifyModuleDetails(ref xmlFileNotes, (idx == this.moduleControlList.Count), out result) == Definitions.ReturnResult.FAILURE)
+                if (SystemController.SystemController.Instance.ModifyModuleDetails(ref module, (idx == this.moduleControlList.Count), out result) == Definitions.ReturnResult.FAILURE)
                 {
                     UICommon.frmWhDialogBox frm = new UICommon.frmWhDialogBox(result);
                     frm.ShowDialog(this);
