@@ -339,9 +339,9 @@ namespace Wormhole.Manager.ControlPanel
             List<Wormhole.Common.LogicalDrive> logicalDriveListWeak = new List<Wormhole.Common.LogicalDrive>();
             try
             {
-                foreach (Wormhole.Common.LogicalDrive l in logicalDriveList)
+                foreach (Wormhole.Common.LogicalDrive drive in logicalDriveList)
                 {
-                    logicalDriveListWeak.Add(l);
+                    logicalDriveListWeak.Add(drive);
                 }
             }
             catch (Exception ex)
@@ -679,12 +679,12 @@ namespace Wormhole.Manager.ControlPanel
                     }
                 }
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
                 // Any failure while applying the dialog's changes is reported and logged, and
                 // nothing is rethrown.
                 MessageBox.Show(this, "Please try again.", "Unable to update your exclusions", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                Wormhole.UICommon.UILogProvider.WriteToLog("Unable to update exclusions: " + m.Message);
+                Wormhole.UICommon.UILogProvider.WriteToLog("Unable to update exclusions: " + ex.Message);
             }
         }
 
