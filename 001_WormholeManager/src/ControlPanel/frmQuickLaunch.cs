@@ -588,10 +588,10 @@ namespace Wormhole.Manager.ControlPanel
                 }
 
                 //Then we look at includes in include / exclude list and append these. Again we're using a dictionary for sorting and to ensure uniqueness
-                XMLIncludeExcludeCollection x = new XMLIncludeExcludeCollection();
-                if (XMLIncludeExcludeFile.GetDocument(out x, mod.ModuleName) == ReturnResult.Success)
+                XMLIncludeExcludeCollection includeExcludes = new XMLIncludeExcludeCollection();
+                if (XMLIncludeExcludeFile.GetDocument(out includeExcludes, mod.ModuleName) == ReturnResult.Success)
                 {
-                    foreach (XMLIncludeExcludeWithAction incexc in x.XIncExcList)
+                    foreach (XMLIncludeExcludeWithAction incexc in includeExcludes.XIncExcList)
                     {
                         // Only Include actions that have an Include object are added. When the
                         // same path appears twice, the entry added first wins.
