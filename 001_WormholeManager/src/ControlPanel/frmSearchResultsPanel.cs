@@ -331,10 +331,10 @@ namespace Wormhole.Manager.ControlPanel
             if (lstResults.SelectedItems.Count == 1)
             {
                 ResultObject result = (ResultObject)lstResults.SelectedItems[0].Tag;
-                string f = result.OriginalPath;
+                string originalPath = result.OriginalPath;
                 // OriginalPath must contain a separator, or LastIndexOfAny returns -1 and
                 // Substring throws. For example, "C:\Docs\a.txt" gives "C:\Docs".
-                string futurepath = f.Substring(0, f.LastIndexOfAny(new char[] { '\\', '/' }));
+                string futurepath = originalPath.Substring(0, originalPath.LastIndexOfAny(new char[] { '\\', '/' }));
 
                 UISystemController.StartupPath = futurepath;
 
@@ -369,7 +369,7 @@ namespace Wormhole.Manager.ControlPanel
                 if (ResultSelected != null)
                 {
                     // The full original file path is passed, not the folder placed in StartupPath.
-                    ResultSelected(result.XModule, result.XModuleInclude, f);
+                    ResultSelected(result.XModule, result.XModuleInclude, originalPath);
                 }
             }
         }
