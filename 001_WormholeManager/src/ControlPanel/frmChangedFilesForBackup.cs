@@ -445,19 +445,19 @@ namespace Wormhole.Manager.ControlPanel
                     }
 
                     lstChanges.Items.Clear();
-                    foreach (XMLLogEntry id in origWicEntries)
+                    foreach (XMLLogEntry entry in origWicEntries)
                     {
                         bool fldspec = false;
                         try
                         {
                             isAlt = !isAlt;
                             bool folder = false;
-                            if (id.FileName.EndsWith("\\") || id.Renamed.EndsWith("\\"))
+                            if (entry.FileName.EndsWith("\\") || entry.Renamed.EndsWith("\\"))
                             {
                                 folder = true;
                             }
 
-                            AddChange(id.ModuleName, false, id.DateTime, id.ChangeType, id.FileName, folder, id.FileName, isAlt, out fldspec);
+                            AddChange(entry.ModuleName, false, entry.DateTime, entry.ChangeType, entry.FileName, folder, entry.FileName, isAlt, out fldspec);
                             if (fldspec)
                             {
                                 isFirst = true;
