@@ -118,25 +118,25 @@ namespace Wormhole.Manager.SetupWizard
 				parts[4] = ProductBrandManager.ROOT_DEST;
 				lblDeviceName.Text = string.Concat(parts);
 			}
-			List<string> list = new List<string>();
-			foreach (ListViewItem listViewItem in lstIncludes.Items)
+			List<string> listedPaths = new List<string>();
+			foreach (ListViewItem row in lstIncludes.Items)
 			{
-				if (listViewItem.ImageIndex == 0)
+				if (row.ImageIndex == 0)
 				{
-					string text = listViewItem.Tag.ToString();
-					list.Add(text);
-					if (!BackupModel.BackupPlan.IncludeList.Contains(text))
+					string includePath = row.Tag.ToString();
+					listedPaths.Add(includePath);
+					if (!BackupModel.BackupPlan.IncludeList.Contains(includePath))
 					{
 						// Removing an item while enumerating lstIncludes.Items changes the
 						// collection under the foreach. The nested loop below also removes items
 						// from the collection it is iterating.
-						lstIncludes.Items.Remove(listViewItem);
-						foreach (ListViewItem listViewItem2 in lstIncludes.Items)
+						lstIncludes.Items.Remove(row);
+						foreach (ListViewItem childRow in lstIncludes.Items)
 						{
-							string text2 = listViewItem2.Tag.ToString();
-							if (text2.StartsWith(text))
+							string childPath = childRow.Tag.ToString();
+							if (childPath.StartsWith(includePath))
 							{
-								lstIncludes.Items.Remove(listViewItem2);
+								lstIncludes.Items.Remove(childRow);
 							}
 						}
 					}
@@ -144,35 +144,35 @@ namespace Wormhole.Manager.SetupWizard
 			}
 			// Includes already shown (image 0) are kept as listed. Only plan entries with no row
 			// yet are appended, so calling this again adds no duplicate include rows.
-			foreach (string current in BackupModel.BackupPlan.IncludeList)
+			foreach (string includePath in BackupModel.BackupPlan.IncludeList)
 			{
-				if (!list.Contains(current))
+				if (!listedPaths.Contains(includePath))
 				{
-					DirectoryInfo directoryInfo = new DirectoryInfo(current);
-					AddInclude(directoryInfo.Name, current);
+					DirectoryInfo includeFolder = new DirectoryInfo(includePath);
+					AddInclude(includeFolder.Name, includePath);
 				}
 			}
 			// Exclusions are reconciled after includes so that AddExclude can find the parent
 			// include row each exclusion belongs under.
-			list = new List<string>();
-			foreach (ListViewItem listViewItem3 in lstIncludes.Items)
+			listedPaths = new List<string>();
+			foreach (ListViewItem row in lstIncludes.Items)
 			{
-				if (listViewItem3.ImageIndex == 1)
+				if (row.ImageIndex == 1)
 				{
-					string text3 = listViewItem3.Tag.ToString();
-					list.Add(text3);
-					if (!BackupModel.BackupPlan.ExcludeList.Contains(text3))
+					string excludePath = row.Tag.ToString();
+					listedPaths.Add(excludePath);
+					if (!BackupModel.BackupPlan.ExcludeList.Contains(excludePath))
 					{
-						lstIncludes.Items.Remove(listViewItem3);
+						lstIncludes.Items.Remove(row);
 					}
 				}
 			}
-			foreach (string current2 in BackupModel.BackupPlan.ExcludeList)
+			foreach (string excludePath in BackupModel.BackupPlan.ExcludeList)
 			{
-				if (!list.Contains(current2))
+				if (!listedPaths.Contains(excludePath))
 				{
-					DirectoryInfo directoryInfo2 = new DirectoryInfo(current2);
-					AddExclude(directoryInfo2.Name, current2);
+					DirectoryInfo excludeFolder = new DirectoryInfo(excludePath);
+					AddExclude(excludeFolder.Name, excludePath);
 				}
 			}
 			SetFrequencyLabel();
@@ -180,78 +180,78 @@ namespace Wormhole.Manager.SetupWizard
 
 		private void SetFrequencyLabel()
 		{
-			int num = 1;
-			Frequencies frequencies = default(Frequencies);
-			bool flag = true;
-			bool flag2 = true;
+			int interval = 1;
+			Frequencies planFrequency = default(Frequencies);
+			bool firstModule = true;
+			bool sameSchedule = true;
 			// The first module seeds the reference frequency. Any module that differs in type or
 			// interval makes the schedule count as mixed. With no modules, the defaults (1 and the
 			// zero enum value) are what gets described.
-			foreach (XMLModule xMLModule in BackupModel.BackupPlan.Modules)
+			foreach (XMLModule module in BackupModel.BackupPlan.Modules)
 			{
-				if (flag)
+				if (firstModule)
 				{
-					num = xMLModule.FrequencyHoursOrMinutes;
-					frequencies = xMLModule.Frequency;
-					flag = false;
+					interval = module.FrequencyHoursOrMinutes;
+					planFrequency = module.Frequency;
+					firstModule = false;
 				}
-				if (xMLModule.FrequencyHoursOrMinutes != num || xMLModule.Frequency != frequencies)
+				if (module.FrequencyHoursOrMinutes != interval || module.Frequency != planFrequency)
 				{
-					flag2 = false;
+					sameSchedule = false;
 					break;
 				}
 			}
-			if (!flag2)
+			if (!sameSchedule)
 			{
 				lblFrequency.Text = "(You have multiple backup schedules set.  Click Advanced Settings to view them.)";
 				return;
 			}
-			if (frequencies == Frequencies.Advanced)
+			if (planFrequency == Frequencies.Advanced)
 			{
 				lblFrequency.Text = "(There are custom backup schedules set.  Click Advanced Settings to view them.)";
 				return;
 			}
-			if (frequencies == Frequencies.UponDrive)
+			if (planFrequency == Frequencies.UponDrive)
 			{
 				lblFrequency.Text = "Time I connect my backup drive.";
 				return;
 			}
-			if (frequencies == Frequencies.Minute)
+			if (planFrequency == Frequencies.Minute)
 			{
-				lblFrequency.Text = string.Format("{0} minute{1}.", num, (num == 1) ? "" : "s");
+				lblFrequency.Text = string.Format("{0} minute{1}.", interval, (interval == 1) ? "" : "s");
 				return;
 			}
-			if (frequencies == Frequencies.MinuteAndDrive)
+			if (planFrequency == Frequencies.MinuteAndDrive)
 			{
-				lblFrequency.Text = string.Format("{0} minute{1} AND each time I connect my backup drive.", num, (num == 1) ? "" : "s");
+				lblFrequency.Text = string.Format("{0} minute{1} AND each time I connect my backup drive.", interval, (interval == 1) ? "" : "s");
 				return;
 			}
-			if (frequencies == Frequencies.Hourly)
+			if (planFrequency == Frequencies.Hourly)
 			{
 				// Intervals of 24 hours or more are shown in whole days using integer division.
 				// For example, 48 gives "2 days." and 36 gives "1 day.", with the remainder
 				// dropped.
-				if (num >= 24)
+				if (interval >= 24)
 				{
-					int num2 = num / 24;
-					lblFrequency.Text = string.Format("{0} day{1}.", num2, (num2 == 1) ? "" : "s");
+					int days = interval / 24;
+					lblFrequency.Text = string.Format("{0} day{1}.", days, (days == 1) ? "" : "s");
 					return;
 				}
-				lblFrequency.Text = string.Format("{0} hour{1}.", num, (num == 1) ? "" : "s");
+				lblFrequency.Text = string.Format("{0} hour{1}.", interval, (interval == 1) ? "" : "s");
 				return;
 			}
-			if (frequencies == Frequencies.HourAndDrive)
+			if (planFrequency == Frequencies.HourAndDrive)
 			{
-				if (num >= 24)
+				if (interval >= 24)
 				{
-					int num3 = num / 24;
-					lblFrequency.Text = string.Format("{0} day{1} AND each time I connect my backup drive.", num3, (num3 == 1) ? "" : "s");
+					int days = interval / 24;
+					lblFrequency.Text = string.Format("{0} day{1} AND each time I connect my backup drive.", days, (days == 1) ? "" : "s");
 					return;
 				}
-				lblFrequency.Text = string.Format("{0} hour{1} AND each time I connect my backup drive.", num, (num == 1) ? "" : "s");
+				lblFrequency.Text = string.Format("{0} hour{1} AND each time I connect my backup drive.", interval, (interval == 1) ? "" : "s");
 				return;
 			}
-			if (frequencies == Frequencies.Nightly)
+			if (planFrequency == Frequencies.Nightly)
 			{
 				lblFrequency.Text = "night.";
 				return;
@@ -267,41 +267,41 @@ namespace Wormhole.Manager.SetupWizard
 			{
 				ModuleName = "Drive " + ModuleName.Substring(0, 1);
 			}
-			ListViewItem listViewItem = new ListViewItem(ModuleName, 0);
-			listViewItem.UseItemStyleForSubItems = false;
-			listViewItem.BackColor = System.Drawing.Color.AliceBlue;
-			ListViewItem.ListViewSubItem listViewSubItem = listViewItem.SubItems.Add(FolderPath);
-			listViewSubItem.ForeColor = System.Drawing.Color.DimGray;
-			listViewSubItem.Font = new System.Drawing.Font("Tahoma", 7f, System.Drawing.FontStyle.Italic);
-			listViewSubItem.BackColor = System.Drawing.Color.AliceBlue;
-			listViewItem.Tag = FolderPath;
-			lstIncludes.Items.Add(listViewItem);
+			ListViewItem includeRow = new ListViewItem(ModuleName, 0);
+			includeRow.UseItemStyleForSubItems = false;
+			includeRow.BackColor = System.Drawing.Color.AliceBlue;
+			ListViewItem.ListViewSubItem pathSubItem = includeRow.SubItems.Add(FolderPath);
+			pathSubItem.ForeColor = System.Drawing.Color.DimGray;
+			pathSubItem.Font = new System.Drawing.Font("Tahoma", 7f, System.Drawing.FontStyle.Italic);
+			pathSubItem.BackColor = System.Drawing.Color.AliceBlue;
+			includeRow.Tag = FolderPath;
+			lstIncludes.Items.Add(includeRow);
 		}
 
 		private void AddExclude(string ModuleName, string FolderPath)
 		{
-			foreach (ListViewItem listViewItem in lstIncludes.Items)
+			foreach (ListViewItem includeRow in lstIncludes.Items)
 			{
-				if (listViewItem.ImageIndex == 0)
+				if (includeRow.ImageIndex == 0)
 				{
-					string text = listViewItem.Tag.ToString();
+					string includePath = includeRow.Tag.ToString();
 					// StartsWith is a plain prefix test on the path string, not a folder-boundary
 					// test. An exclusion is inserted under every include whose path is a prefix of
 					// it, directly after that include row.
-					if (FolderPath.StartsWith(text))
+					if (FolderPath.StartsWith(includePath))
 					{
-						ListViewItem listViewItem2 = new ListViewItem(ModuleName, 1);
-						listViewItem2.UseItemStyleForSubItems = false;
+						ListViewItem excludeRow = new ListViewItem(ModuleName, 1);
+						excludeRow.UseItemStyleForSubItems = false;
 						// Image index 1 marks an exclusion row and index 0 an include row.
 						// BuildSummaryControls tells the two kinds apart by ImageIndex alone.
-						listViewItem2.IndentCount++;
-						listViewItem2.ForeColor = System.Drawing.Color.DimGray;
-						listViewItem2.Font = new System.Drawing.Font("Tahoma", 8f, System.Drawing.FontStyle.Italic);
-						ListViewItem.ListViewSubItem listViewSubItem = listViewItem2.SubItems.Add(FolderPath);
-						listViewSubItem.ForeColor = System.Drawing.Color.DimGray;
-						listViewSubItem.Font = new System.Drawing.Font("Tahoma", 7f, System.Drawing.FontStyle.Italic);
-						listViewItem2.Tag = FolderPath;
-						lstIncludes.Items.Insert(listViewItem.Index + 1, listViewItem2);
+						excludeRow.IndentCount++;
+						excludeRow.ForeColor = System.Drawing.Color.DimGray;
+						excludeRow.Font = new System.Drawing.Font("Tahoma", 8f, System.Drawing.FontStyle.Italic);
+						ListViewItem.ListViewSubItem pathSubItem = excludeRow.SubItems.Add(FolderPath);
+						pathSubItem.ForeColor = System.Drawing.Color.DimGray;
+						pathSubItem.Font = new System.Drawing.Font("Tahoma", 7f, System.Drawing.FontStyle.Italic);
+						excludeRow.Tag = FolderPath;
+						lstIncludes.Items.Insert(includeRow.Index + 1, excludeRow);
 					}
 				}
 			}
@@ -326,9 +326,9 @@ namespace Wormhole.Manager.SetupWizard
 		{
 			// The dialog always opens with this screen's own frequency and hours, whatever
 			// schedule the plan holds. The label is recomputed afterwards from the plan's modules.
-			frmAdvancedSettings frmAdvancedSettings = new frmAdvancedSettings(frequency, hour1, hour2);
-			frmAdvancedSettings.ShowDialog(this);
-			frmAdvancedSettings.Dispose();
+			frmAdvancedSettings dialog = new frmAdvancedSettings(frequency, hour1, hour2);
+			dialog.ShowDialog(this);
+			dialog.Dispose();
 			SetFrequencyLabel();
 		}
 
