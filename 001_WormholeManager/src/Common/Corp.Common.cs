@@ -10,7 +10,7 @@ namespace Wormhole.Manager.Common
     {
         public static string GetEllipsis(string Text, int Width, Font Font)
         {
-            bool flag = false;
+            bool trimmed = false;
 
             string result = Text;
             int requiredWidth = Width;
@@ -21,11 +21,11 @@ namespace Wormhole.Manager.Common
             {
                 result = result.Substring(0, result.Length - 1);
                 calculatedWidth = TextRenderer.MeasureText(result, Font).Width;
-                flag = true;
+                trimmed = true;
             }
 
             // The marker is added after measuring, so the result can be wider than Width.
-            if (flag)
+            if (trimmed)
             {
                 result += "...";
             }
@@ -35,7 +35,7 @@ namespace Wormhole.Manager.Common
 
         public static string GetReverseEllipsis(string Text, int Width, Font Font)
         {
-            bool flag = false;
+            bool trimmed = false;
 
             string result = Text;
             int requiredWidth = Width;
@@ -46,10 +46,10 @@ namespace Wormhole.Manager.Common
             {
                 result = result.Substring(1, result.Length - 1);
                 calculatedWidth = TextRenderer.MeasureText(result, Font).Width;
-                flag = true;
+                trimmed = true;
             }
 
-            if (flag)
+            if (trimmed)
             {
                 result = "..." + result;
             }
