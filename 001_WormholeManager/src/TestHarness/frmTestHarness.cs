@@ -295,16 +295,16 @@ namespace Wormhole.Manager.TestHarness
                     }
 
                     //metadata manipulating
-                    XMLMetaData metaData2 = null;
+                    XMLMetaData folderMetaData = null;
                     if (System.IO.File.Exists(historyFullPath + "\\altdata.dat"))
                     {
                         XMLMetaDataManager metaMan = new XMLMetaDataManager();
-                        metaData2 = metaMan.Deserialize(historyFullPath + "\\altdata.dat");
+                        folderMetaData = metaMan.Deserialize(historyFullPath + "\\altdata.dat");
                     }
 
-                    if (metaData2 != null)
+                    if (folderMetaData != null)
                     {
-                        foreach (XMLMetaDataFolder folder in metaData2.FolderDictionary.Values)
+                        foreach (XMLMetaDataFolder folder in folderMetaData.FolderDictionary.Values)
                         {
                             if (folder.FolderExistedAt(snapshot.Value))
                             {
@@ -324,7 +324,7 @@ namespace Wormhole.Manager.TestHarness
                                 }
                             }
                         }
-                        foreach (XMLMetaDataFile file in metaData2.FileDictionary.Values)
+                        foreach (XMLMetaDataFile file in folderMetaData.FileDictionary.Values)
                         {
                             if (file.FileExistedAt(snapshot.Value))
                             {
