@@ -66,39 +66,39 @@ namespace Wormhole.Manager.SetupWizard
                 DirectoryInfo info = new DirectoryInfo(Environment.GetEnvironmentVariable("USERPROFILE"));
                 group = lstDocumentsAndSettingsFolders.Groups.Add(StatusMessages.GetMessageString("SETUPWIZARDBACKUPSOURCEOPTIONS_USERPROFILEGROUP_KEY"), StatusMessages.GetMessageString("SETUPWIZARDBACKUPSOURCEOPTIONS_USERPROFILEGROUP_HEADER"));
 
-                foreach (DirectoryInfo userib in info.GetDirectories())
+                foreach (DirectoryInfo profileFolder in info.GetDirectories())
                 {
                     // A profile folder is listed when it is neither Hidden nor System, or when it
                     // is an ancestor of (or equal to) one of the application data folders, since
                     // those match by prefix. Every other folder is skipped in the list and goes
                     // into excludeList instead.
-                    if ((!userib.Attributes.ToString().Contains("Hidden") && !userib.Attributes.ToString().Contains("System")) ||
-                        (Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).StartsWith(userib.FullName)) ||
-                        (Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData).StartsWith(userib.FullName)) ||
-                        (Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).StartsWith(userib.FullName)))
+                    if ((!profileFolder.Attributes.ToString().Contains("Hidden") && !profileFolder.Attributes.ToString().Contains("System")) ||
+                        (Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).StartsWith(profileFolder.FullName)) ||
+                        (Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData).StartsWith(profileFolder.FullName)) ||
+                        (Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).StartsWith(profileFolder.FullName)))
                     {
-                        if ((userib.Attributes & FileAttributes.ReparsePoint) == 0 || (userib.Attributes & FileAttributes.Hidden) == 0 || (userib.Attributes & FileAttributes.System) == 0)
+                        if ((profileFolder.Attributes & FileAttributes.ReparsePoint) == 0 || (profileFolder.Attributes & FileAttributes.Hidden) == 0 || (profileFolder.Attributes & FileAttributes.System) == 0)
                         {
-                            int imgindex = GetImageIndex(userib.FullName, userib.Name);
-                            ListViewItem item = lstDocumentsAndSettingsFolders.Items.Add(userib.Name, imgindex);
+                            int imgindex = GetImageIndex(profileFolder.FullName, profileFolder.Name);
+                            ListViewItem item = lstDocumentsAndSettingsFolders.Items.Add(profileFolder.Name, imgindex);
                             item.UseItemStyleForSubItems = false;
                             item.Checked = true;
-                            if ((userib.FullName == Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)) ||
-                                (userib.FullName == Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) ||
-                                (userib.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)) ||
-                                (userib.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).Substring(0, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).LastIndexOfAny(new char[] { '\\', '/' }))) ||
-                                (userib.Name == ".ssh"))
+                            if ((profileFolder.FullName == Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)) ||
+                                (profileFolder.FullName == Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) ||
+                                (profileFolder.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)) ||
+                                (profileFolder.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).Substring(0, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).LastIndexOfAny(new char[] { '\\', '/' }))) ||
+                                (profileFolder.Name == ".ssh"))
                             {
                                 item.Checked = false;
                             }
                             item.Group = group;
-                            item.Tag = userib.FullName;
+                            item.Tag = profileFolder.FullName;
 
                             string contents = "";
                             // Only the visible subfolders go into the grey summary column, as a
                             // comma-separated list. If there are none, the column shows an empty
                             // string.
-                            foreach (DirectoryInfo dir in userib.GetDirectories())
+                            foreach (DirectoryInfo dir in profileFolder.GetDirectories())
                             {
                                 if (!dir.Attributes.ToString().Contains("Hidden") && !dir.Attributes.ToString().Contains("System"))
                                 {
@@ -139,7 +139,7 @@ namespace Wormhole.Manager.SetupWizard
                         XMLExclude excludePath = new XMLExclude();
                         // The trailing slash is added so the exclude names this folder and not
                         // every sibling that shares its name as a prefix.
-                        excludePath.Path = WhCopyUtilities.AddFinalSlashToPath(userib.FullName);
+                        excludePath.Path = WhCopyUtilities.AddFinalSlashToPath(profileFolder.FullName);
                         excludeList.Add(excludePath);
 
                     }
