@@ -100,7 +100,7 @@ namespace Wormhole.Manager.SetupWizard
 			this.lstDevices.TabIndex = 4;
 			this.lstDevices.UseCompatibleStateImageBehavior = false;
 			this.lstDevices.View = System.Windows.Forms.View.Details;
-			this.lstDevices.ItemChecked += new System.Windows.Forms.ItemCheckedEventHandler(this.lstModules_ItemChecked);
+			this.lstDevices.ItemChecked += new System.Windows.Forms.ItemCheckedEventHandler(this.lstDevices_ItemChecked);
 			this.lstDevices.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.lstDevices_ItemCheck);
 			// 
 			// colTypeName

@@ -988,7 +988,7 @@ namespace Wormhole.Manager.SetupWizard
 		/// ItemChecked fires after the change, so CheckedItems is already current here. It controls
 		/// whether the panels and the folder button are shown.
 		/// </summary>
-		private void lstModules_ItemChecked(object sender, ItemCheckedEventArgs e)
+		private void lstDevices_ItemChecked(object sender, ItemCheckedEventArgs e)
 		{
 			if (e.Item.Checked)
 			{
