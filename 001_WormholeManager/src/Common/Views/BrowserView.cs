@@ -130,7 +130,7 @@ namespace Wormhole.Manager.Common.Views
             int selected = 0;
             for (int i = results.ResultsList.Count - 1; i >= 0; i--)
             {
-                XMLResults result = (XMLResults)results.ResultsList[i];
+                XMLResults result = results.ResultsList[i];
                 if (Active != null && result.SnapshotTime == Active.SnapshotTime)
                 {
                     selected = snapshots.Count;
