@@ -335,39 +335,39 @@ namespace Wormhole.Manager.Debugger
                 String _overrideSourcePath = "";
                 String _overrideRestorePath = "";
                 _overrideRestorePath = SystemController.SystemController.Instance.ConvertPathForRestore(includeItem, ModuleName, defaultEnabledSnapshot, out _overrideSourcePath);
-                XMLRestoreParameters li = new XMLRestoreParameters();
-                List<XMLRestoreParameters> lil = new List<XMLRestoreParameters>();
+                XMLRestoreParameters restore = new XMLRestoreParameters();
+                List<XMLRestoreParameters> restores = new List<XMLRestoreParameters>();
 
                 if (defaultEnabledSnapshot)
                 {
-                    li.SnapshotTime = snapshotTime;
+                    restore.SnapshotTime = snapshotTime;
                 }
                 // A trailing backslash in the restore path means a folder is restored; anything
                 // else is restored as a single file.
                 if (RestorePath.EndsWith("\\"))
                 {
-                    li.IsFile = false;                    
+                    restore.IsFile = false;                    
                     // Stripping the include root leaves the path relative to the include, which is
                     // appended to the converted roots. LatestPath stays empty when no override
                     // source path was returned.
-                    li.LatestPath = _overrideSourcePath + (_overrideSourcePath != "" ? RestorePath.Replace(includeItem.Path, "") : "");
-                    li.SourcePath = _overrideRestorePath + RestorePath.Replace(includeItem.Path, "");
+                    restore.LatestPath = _overrideSourcePath + (_overrideSourcePath != "" ? RestorePath.Replace(includeItem.Path, "") : "");
+                    restore.SourcePath = _overrideRestorePath + RestorePath.Replace(includeItem.Path, "");
                 }
                 else
                 {
-                    li.IsFile = true;
+                    restore.IsFile = true;
                     String _justTheFileName = Path.GetFileName(RestorePath);                    
-                    li.LatestPath = _overrideSourcePath + (_overrideSourcePath != "" ? RestorePath.Replace(includeItem.Path, "") : "");
-                    li.SourcePath = _overrideRestorePath + RestorePath.Replace(includeItem.Path, "");
+                    restore.LatestPath = _overrideSourcePath + (_overrideSourcePath != "" ? RestorePath.Replace(includeItem.Path, "") : "");
+                    restore.SourcePath = _overrideRestorePath + RestorePath.Replace(includeItem.Path, "");
                 }
-                li.RestorePath = RestoreTo;
-                li.CleanRestore = true;
-                li.OverWrite = true;
-                lil.Add(li);
+                restore.RestorePath = RestoreTo;
+                restore.CleanRestore = true;
+                restore.OverWrite = true;
+                restores.Add(restore);
 
                 // As with backups, 0 means the restore could not start and is reported
                 // immediately; success is reported by the FinishedRestore events.
-                if (SystemController.SystemController.Instance.RestoreModule(ModuleName, lil, out e) == 0)
+                if (SystemController.SystemController.Instance.RestoreModule(ModuleName, restores, out e) == 0)
                 {
                     SubmitResponse(ModuleName, "FINISHEDRESTORE", 1);
                     return;
