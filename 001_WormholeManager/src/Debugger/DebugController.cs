@@ -274,7 +274,7 @@ namespace Wormhole.Manager.Debugger
                 // A return value of 0 from StartSnapshot is taken as failure to start, and an
                 // error response is written at once. Otherwise the response comes later from the
                 // SnapshotFinished events.
-                if (SystemController.SystemController.Instance.StartSnapshot(ModuleName,true, out e) == 0)
+                if (SystemController.SystemController.Instance.StartSnapshot(ModuleName,true, out e) == Definitions.ReturnResult.Failure)
                 {
                     SubmitResponse(ModuleName, "FINISHEDBAK", 1);
                 }
@@ -367,7 +367,7 @@ namespace Wormhole.Manager.Debugger
 
                 // As with backups, 0 means the restore could not start and is reported
                 // immediately; success is reported by the FinishedRestore events.
-                if (SystemController.SystemController.Instance.RestoreModule(ModuleName, restores, out e) == 0)
+                if (SystemController.SystemController.Instance.RestoreModule(ModuleName, restores, out e) == Definitions.ReturnResult.Failure)
                 {
                     SubmitResponse(ModuleName, "FINISHEDRESTORE", 1);
                     return;
