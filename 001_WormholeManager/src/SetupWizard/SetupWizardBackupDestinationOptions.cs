@@ -883,7 +883,7 @@ namespace Wormhole.Manager.SetupWizard
 							freespace = 0;
 							// If the free-space text cannot be parsed, freespace stays 0, and
 							// UpdateSummary then shows the "not enough space" text.
-							Int64.TryParse(((LogicalDrive)itm.Tag).FreeSpace, out freespace);
+							Int64.TryParse(LogicalDrv.FreeSpace, out freespace);
 
 							UpdateSummary();
 
