@@ -33,7 +33,7 @@ namespace Lannoto.MailNotification
         /// <summary>
         /// Delegate
         /// </summary>
-        private static EmailSentEventHandler d;
+        private static EmailSentEventHandler emailSentHandlers;
         /// <summary>
         /// Externally exposed event that fires on send
         /// </summary>
@@ -42,9 +42,9 @@ namespace Lannoto.MailNotification
             // Synchronized on a static accessor locks the type, so add and remove cannot
             // interleave and lose a subscriber.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { d += value; }
+            add { emailSentHandlers += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { d -= value; }
+            remove { emailSentHandlers -= value; }
         }
         #region ***INTERNAL VARIABLES***
         /// <summary>
@@ -684,10 +684,10 @@ namespace Lannoto.MailNotification
                 confirmedTokens.Add(tempToken);
             }
             //trigger the event
-            if (d != null)
+            if (emailSentHandlers != null)
             {
                 // The event fires for failures too; subscribers must check Error for null.
-                d(new object(), new EmailSentEventArgs(error, tempToken));
+                emailSentHandlers(new object(), new EmailSentEventArgs(error, tempToken));
             }
             //make a log entry
             LogProvider.WriteToLog("Email sent - confirmed. ID: " + tempToken.ToString());
