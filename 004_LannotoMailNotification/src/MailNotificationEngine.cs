@@ -426,11 +426,11 @@ namespace Lannoto.MailNotification
             // The token keys this send's batch in sentItems. A fresh Random seeded from the
             // current millisecond can repeat a value; if the key already exists the items are
             // appended to that earlier batch's list, and both are confirmed together.
-            int rndInt = rnd.Next(0, int.MaxValue);
+            int token = rnd.Next(0, int.MaxValue);
             //add the token
-            if (!sentItems.ContainsKey(rndInt))
+            if (!sentItems.ContainsKey(token))
             {
-                sentItems.Add(rndInt, new List<XMLResults>());
+                sentItems.Add(token, new List<XMLResults>());
             }
             //holder for Jobs to send
             List<XMLResults> orderedSend = new List<XMLResults>();
@@ -440,7 +440,7 @@ namespace Lannoto.MailNotification
                 //add them to the list to send backwards
                 orderedSend.Insert(0, xml);
                 //record the sent items
-                sentItems[rndInt].Add(xml);
+                sentItems[token].Add(xml);
             }
             //set the last send flag immediately to avoid sending multiple emails
             lastEmailSent = DateTime.Now;
@@ -462,7 +462,7 @@ namespace Lannoto.MailNotification
             //message
             string Message = "";
             //send the email
-            SendEmail(settings, Subject, HTMLBody, TextBody, true, rndInt, out Message);
+            SendEmail(settings, Subject, HTMLBody, TextBody, true, token, out Message);
             //quit
             return true;
         }
