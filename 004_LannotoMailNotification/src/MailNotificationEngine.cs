@@ -469,43 +469,43 @@ namespace Lannoto.MailNotification
         /// <summary>
         /// Sends an email
         /// </summary>
-        /// <param name="tempSettings">Settings</param>
+        /// <param name="SmtpSettings">Settings</param>
         /// <param name="Subject">Message Subject</param>
         /// <param name="Body">Message Body</param>
         /// <param name="IsHtml">IsHTML Message Body</param>
         /// <param name="Token">Confrimation Token</param>
         /// <param name="Message">Out Message</param>
         /// <returns>True/False</returns>
-        public static bool SendEmail(XMLNotificationSettings tempSettings, string Subject, string Body, bool IsHtml, int Token, out string Message)
+        public static bool SendEmail(XMLNotificationSettings SmtpSettings, string Subject, string Body, bool IsHtml, int Token, out string Message)
         {
             //initialize
             Message = "";
             try
             {
                 //if settings are null quit
-                if (tempSettings == null)
+                if (SmtpSettings == null)
                 {
                     Message = "Settings are null";
                     return false;
                 }
                 //setup the smtp client
-                smtp.Host = tempSettings.SmtpServer;
+                smtp.Host = SmtpSettings.SmtpServer;
                 // A port of 0 means none is configured, so the SmtpClient keeps its own default
                 // port.
-                if (tempSettings.SmtpPort != 0) { smtp.Port = tempSettings.SmtpPort; }
-                smtp.EnableSsl = tempSettings.SmtpEnableSSL;
+                if (SmtpSettings.SmtpPort != 0) { smtp.Port = SmtpSettings.SmtpPort; }
+                smtp.EnableSsl = SmtpSettings.SmtpEnableSSL;
                 smtp.UseDefaultCredentials = false;
-                smtp.Credentials = new System.Net.NetworkCredential(tempSettings.SmtpUserName,
-                    (tempSettings.SmtpPasswordEncrypted == "") ? "" : XMLNotificationSettings.DecryptPassword(tempSettings.SmtpPasswordEncrypted));
+                smtp.Credentials = new System.Net.NetworkCredential(SmtpSettings.SmtpUserName,
+                    (SmtpSettings.SmtpPasswordEncrypted == "") ? "" : XMLNotificationSettings.DecryptPassword(SmtpSettings.SmtpPasswordEncrypted));
                 // Timeout is in milliseconds, so 60000 is one minute for the synchronous Send on
                 // the worker thread.
                 smtp.Timeout = 60000;
                 //setup the message
                 mail = new MailMessage();
-                mail.From = new MailAddress(tempSettings.SmtpFrom, tempSettings.SmtpFrom);
+                mail.From = new MailAddress(SmtpSettings.SmtpFrom, SmtpSettings.SmtpFrom);
                 // To.Add accepts a comma-separated list, so SmtpRecipients may hold several
                 // addresses.
-                mail.To.Add(tempSettings.SmtpRecipients);
+                mail.To.Add(SmtpSettings.SmtpRecipients);
                 mail.Subject = Subject;
                 mail.Body = Body;
                 mail.IsBodyHtml = IsHtml;
@@ -572,7 +572,7 @@ namespace Lannoto.MailNotification
         /// <summary>
         /// Sends an email
         /// </summary>
-        /// <param name="tempSettings">Settings</param>
+        /// <param name="SmtpSettings">Settings</param>
         /// <param name="Subject">Message Subject</param>
         /// <param name="Body">Message Body</param>
         /// <param name="TextBody">Text only alternative for a html email</param>
@@ -580,30 +580,30 @@ namespace Lannoto.MailNotification
         /// <param name="Token">Confrimation Token</param>
         /// <param name="Message">Out Message</param>
         /// <returns>True/False</returns>
-        public static bool SendEmail(XMLNotificationSettings tempSettings, string Subject, string Body, string TextBody, bool IsHtml, int Token, out string Message)
+        public static bool SendEmail(XMLNotificationSettings SmtpSettings, string Subject, string Body, string TextBody, bool IsHtml, int Token, out string Message)
         {
             //initialize
             Message = "";
             try
             {
                 //if settings are null quit
-                if (tempSettings == null)
+                if (SmtpSettings == null)
                 {
                     Message = "Settings are null";
                     return false;
                 }
                 //setup the smtp client
-                smtp.Host = tempSettings.SmtpServer;
-                if (tempSettings.SmtpPort != 0) { smtp.Port = tempSettings.SmtpPort; }
-                smtp.EnableSsl = tempSettings.SmtpEnableSSL;
+                smtp.Host = SmtpSettings.SmtpServer;
+                if (SmtpSettings.SmtpPort != 0) { smtp.Port = SmtpSettings.SmtpPort; }
+                smtp.EnableSsl = SmtpSettings.SmtpEnableSSL;
                 smtp.UseDefaultCredentials = false;
-                smtp.Credentials = new System.Net.NetworkCredential(tempSettings.SmtpUserName,
-                    (tempSettings.SmtpPasswordEncrypted == "") ? "" : XMLNotificationSettings.DecryptPassword(tempSettings.SmtpPasswordEncrypted));
+                smtp.Credentials = new System.Net.NetworkCredential(SmtpSettings.SmtpUserName,
+                    (SmtpSettings.SmtpPasswordEncrypted == "") ? "" : XMLNotificationSettings.DecryptPassword(SmtpSettings.SmtpPasswordEncrypted));
                 smtp.Timeout = 60000;
                 //setup the message
                 mail = new MailMessage();
-                mail.From = new MailAddress(tempSettings.SmtpFrom, tempSettings.SmtpFrom);
-                mail.To.Add(tempSettings.SmtpRecipients);
+                mail.From = new MailAddress(SmtpSettings.SmtpFrom, SmtpSettings.SmtpFrom);
+                mail.To.Add(SmtpSettings.SmtpRecipients);
                 mail.Subject = Subject;
                 mail.Body = Body;
                 mail.IsBodyHtml = IsHtml;
