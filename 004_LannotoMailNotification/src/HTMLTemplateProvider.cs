@@ -143,13 +143,13 @@ namespace Lannoto.MailNotification
             html.AppendLine(LoadHeaderTemplate());//Build HTML View header (all of our standard header (including Lannoto Logo)
 
             html.AppendLine("<TABLE STYLE='width: 100%; height: 30px; margin-bottom: 0px;'>");//table that houses our row templates.  This table is full width, and its child rows each are 30px in height
-            string tempText = "";
+            string rowText = "";
             foreach (XMLResults r in Results)
             {
                 //Build rows for each result set given
-                tempText = "";
-                html.AppendLine(BuildRowTemplate(r, out tempText));
-                textView.AppendLine(tempText + System.Environment.NewLine);
+                rowText = "";
+                html.AppendLine(BuildRowTemplate(r, out rowText));
+                textView.AppendLine(rowText + System.Environment.NewLine);
             }
             html.AppendLine("</TABLE>");
 
@@ -186,22 +186,22 @@ namespace Lannoto.MailNotification
             int status = 0; //0 - Success, 1 = Warning, 2 = error
             DateTime ts = Result.SnapshotTime;
 
-            string timeSpan = "";
+            string dayText = "";
             string strTime = ts.ToString("HH:mm");
             if (ts.Date == DateTime.Today)
             {
-                timeSpan = "Today";
+                dayText = "Today";
             }
             else if (ts.Date == (DateTime.Today.AddDays(-1)))
             {
-                timeSpan = "Yesterday";
+                dayText = "Yesterday";
             }
             else
             {
-                timeSpan = ts.ToString("dd MMMM yyyy");
+                dayText = ts.ToString("dd MMMM yyyy");
             }
 
-            timeStampText = timeSpan + " at " + strTime;
+            timeStampText = dayText + " at " + strTime;
 
             if (Result.SnapshotResult == global::Wormhole.Common.Definitions.OperationResults.success)
             {
