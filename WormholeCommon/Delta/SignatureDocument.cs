@@ -75,7 +75,7 @@ namespace Wormhole.Delta
                     return 0;
                 }
                 long full = FileLength / BlockSize;
-                return (int)Math.Min(full, (long)Weak.Length);
+                return (int)Math.Min(full, Weak.Length);
             }
         }
     }
