@@ -97,9 +97,9 @@ namespace Lannoto.MailNotification
 
                 if (mail != null)
                 {
-                    foreach (Attachment o in mail.Attachments)
+                    foreach (Attachment attachment in mail.Attachments)
                     {
-                        o.Dispose();
+                        attachment.Dispose();
                     }
                 }
             }
@@ -111,9 +111,9 @@ namespace Lannoto.MailNotification
             sending = false;
             if (mail != null)
             {
-                foreach (Attachment o in mail.Attachments)
+                foreach (Attachment attachment in mail.Attachments)
                 {
-                    o.Dispose();
+                    attachment.Dispose();
                 }
             }
 
