@@ -27,10 +27,6 @@ namespace Wormhole.Manager.ControlPanel
         frmSearchResultsPanel frmSearchPanel = new frmSearchResultsPanel();
         string lastModule = "";
 
-        // The worker that is running the search on the current thread.
-        [ThreadStatic]
-        static BackgroundWorker currentSearchWorker;
-
         #region Properties
 
         public TextBox SearchBox { get { return txtSearch; } }
@@ -570,7 +566,6 @@ namespace Wormhole.Manager.ControlPanel
         private void bgwSearchThread_DoWork(object sender, DoWorkEventArgs e)
         {
             String sQueryString = e.Argument.ToString();
-            currentSearchWorker = (BackgroundWorker)sender;
 
             Console.WriteLine("____________________________________________________________________");
             foreach (XMLModule mod in SystemController.SystemController.Instance.GetModuleList())
@@ -616,7 +611,7 @@ namespace Wormhole.Manager.ControlPanel
                         String sLatest = sLatestPath + "\\" + include.Path.Replace(":", "");
 
                         Console.WriteLine("Searching: " + sLatest);
-                        SearchFolder(sLatest, sQueryString, mod, include);
+                        SearchFolder((BackgroundWorker)sender, sLatest, sQueryString, mod, include);
 
                         String sHistoryPath = SystemController.SystemController.Instance.GetGlobalDestinationPath(
                             SystemController.SystemController.Instance.GetUNCPath(),
@@ -629,21 +624,21 @@ namespace Wormhole.Manager.ControlPanel
                         String sHistory = sHistoryPath + "\\" + include.Path.Replace(":", "");
 
                         Console.WriteLine("Searching: " + sHistory);
-                        SearchFolder(sHistory, sQueryString, mod, include);
+                        SearchFolder((BackgroundWorker)sender, sHistory, sQueryString, mod, include);
 
                             searchedPaths.Add(include.Path);
                 }
             }
         }
 
-        private void SearchFolder(String FolderPath, String QueryString, XMLModule xModule, XMLInclude xModuleInclude)
+        private void SearchFolder(BackgroundWorker Worker, String FolderPath, String QueryString, XMLModule xModule, XMLInclude xModuleInclude)
         {
             try
             {
                 // Cancellation is checked when each folder is entered. After a cancel, the files
                 // in the folder already being scanned are still reported, without the delay, and
                 // the recursion then returns at the next folder.
-                if (currentSearchWorker.CancellationPending)
+                if (Worker.CancellationPending)
                 {
                     return;
                 }
@@ -675,14 +670,14 @@ namespace Wormhole.Manager.ControlPanel
                             // Each match waits 50 ms before it is reported, so reports arrive at
                             // most about 20 per second. For example, 100 matches take at least 5
                             // seconds.
-                            if (!currentSearchWorker.CancellationPending)
+                            if (!Worker.CancellationPending)
                             {
                                 // Hang around a while
                                 Thread.Sleep(50);
                             }
 
                             ResultObject rsoItem = new ResultObject(new FileInfo(file), xModule, xModuleInclude);
-                            currentSearchWorker.ReportProgress(0, rsoItem);
+                            Worker.ReportProgress(0, rsoItem);
                         }
 
                     }
@@ -691,7 +686,7 @@ namespace Wormhole.Manager.ControlPanel
 
                     foreach (String folder in folders)
                     {
-                        SearchFolder(folder, QueryString, xModule, xModuleInclude);
+                        SearchFolder(Worker, folder, QueryString, xModule, xModuleInclude);
                     }
                 }
             }
