@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Wormhole.Common;
 using Wormhole.Manager;
@@ -39,7 +38,7 @@ namespace Wormhole.Tests
         {
             object context = Activator.CreateInstance(typeof(frmControlPanel).Assembly.GetType("Wormhole.Manager.ManagerContext"), true);
             Application.DoEvents();
-            return () => context.GetType().GetMethod("Exit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(context, null);
+            return () => ScreenTests.Call(context, "Exit");
         }
 
         /// <summary>
@@ -50,7 +49,7 @@ namespace Wormhole.Tests
             MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0);
             foreach (string name in new[] { "OnMouseDown", "OnMouseUp" })
             {
-                typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Button, new object[] { e });
+                ScreenTests.Call(Button, name, e);
             }
         }
 
@@ -96,7 +95,7 @@ namespace Wormhole.Tests
 
                 frmSetupWizard wizard = new frmSetupWizard();
                 wizard.Show();
-                typeof(frmSetupWizard).GetMethod("ShowScreen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { wizard.SetupWizardBackupSummaryControl });
+                ScreenTests.Call(wizard, "ShowScreen", wizard.SetupWizardBackupSummaryControl);
                 wizard.Next();
 
                 Assert.Equal(DialogResult.OK, wizard.DialogResult);
@@ -115,7 +114,7 @@ namespace Wormhole.Tests
                 frmSetupWizard wizard = new frmSetupWizard();
                 wizard.Show();
                 SetupWizardBackupDestinationOptions step = wizard.SetupWizardBackupDestinationOptionsControl;
-                typeof(frmSetupWizard).GetMethod("ShowScreen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { step });
+                ScreenTests.Call(wizard, "ShowScreen", step);
                 ListView devices = (ListView)step.Controls.Find("lstDevices", true)[0];
                 ScreenTests.Pump(() => devices.Items.Count > 0);
                 devices.Items.Cast<ListViewItem>().First(i => i.Tag is LogicalDrive && Path.GetFullPath(((LogicalDrive)i.Tag).DeviceID) == "/").Checked = true;
@@ -130,7 +129,7 @@ namespace Wormhole.Tests
                         node = node.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == name) ?? node;
                     }
                     node.TreeView.SelectedNode = node;
-                }, () => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(step.Controls.Find("btnChooseFolder", true)[0], new object[] { EventArgs.Empty }));
+                }, () => ScreenTests.Call(step.Controls.Find("btnChooseFolder", true)[0], "OnClick", EventArgs.Empty));
                 step.SaveInput();
 
                 Assert.Equal("usr\\share", BackupPlan.CustomRootPath);
@@ -156,7 +155,7 @@ namespace Wormhole.Tests
                 BackupPlan.CustomRootPath = "";
                 frmSetupWizard wizard = new frmSetupWizard();
                 wizard.Show();
-                typeof(frmSetupWizard).GetMethod("ShowScreen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { wizard.SetupWizardBackupSummaryControl });
+                ScreenTests.Call(wizard, "ShowScreen", wizard.SetupWizardBackupSummaryControl);
                 ScreenTests.Answering(keep => ((Button)keep.Controls.Find("btnReuse", true)[0]).PerformClick(), wizard.Next);
 
                 LinkTests.PollUntil(() => Engine.GetSnapshotCount("Documents") == 3);

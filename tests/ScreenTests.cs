@@ -39,7 +39,7 @@ namespace Wormhole.Tests
             return (T)FieldOf(Owner.GetType(), Name).GetValue(Owner);
         }
 
-        private static void Call(object Owner, string Name, params object[] Args)
+        internal static void Call(object Owner, string Name, params object[] Args)
         {
             Type type = Owner.GetType();
             MethodInfo method = null;
