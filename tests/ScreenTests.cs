@@ -383,12 +383,17 @@ namespace Wormhole.Tests
         {
             using (EngineHarness h = new EngineHarness())
             {
-                // A script, so that this host can open the stored version as the harness asks.
-                string tool = EngineHarness.SourceA + "/tool.sh";
+                // A script, so that this host can open the stored version as the harness asks, in a
+                // folder whose name has a dot; and a folder that only history keeps.
+                string tool = EngineHarness.SourceA + "/v1.2/tool.sh";
+                Directory.CreateDirectory(EngineHarness.SourceA + "/v1.2");
                 File.WriteAllText(tool, "#!/bin/sh\n");
                 Process.Start("chmod", "+x " + tool).WaitForExit();
+                Directory.CreateDirectory(EngineHarness.SourceA + "/gone");
+                File.WriteAllText(EngineHarness.SourceA + "/gone/g.txt", "g");
                 h.Backup();
                 File.AppendAllText(tool, "true\n");
+                Directory.Delete(EngineHarness.SourceA + "/gone", true);
                 Thread.Sleep(1500);
                 h.Backup();
                 Directory.CreateDirectory(XMLMasterFile.GetMasterPath() + "/DEBUGINSTRUCTIONS");
@@ -423,6 +428,17 @@ namespace Wormhole.Tests
                     Assert.Equal(path == "" ? "\\" : path, Field<TextBox>(harness, "txtLocation").Text);
                     Assert.Contains(files.Items.Cast<ListViewItem>(), i => i.Text == name);
                 }
+                // The latest copy browses down to the folder that only history keeps.
+                history.Items[1].Selected = false;
+                history.Items[0].Selected = true;
+                Call(harness, "lstHistory_DoubleClick", null, EventArgs.Empty);
+                foreach (string name in (EngineHarness.SourceA + "/gone").Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    files.SelectedItems.Clear();
+                    files.Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true;
+                    Call(harness, "lstFiles_DoubleClick", null, EventArgs.Empty);
+                }
+                Assert.Equal("g.txt", files.Items.Cast<ListViewItem>().Single().Text);
                 harness.Close();
             }
         }

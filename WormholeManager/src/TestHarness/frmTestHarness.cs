@@ -111,7 +111,8 @@ namespace Wormhole.Manager.TestHarness
                         return;
                     }
                     lstFiles.Items.Clear();
-                    string[] latestFolders = System.IO.Directory.GetDirectories(latestFullPath);
+                    // A folder kept only in history has no latest copy; its history entries are listed alone.
+                    string[] latestFolders = System.IO.Directory.Exists(latestFullPath) ? System.IO.Directory.GetDirectories(latestFullPath) : new string[0];
                     foreach (string folder in latestFolders)
                     {
                         ListViewItem item = lstFiles.Items.Add(folder, 0);
@@ -122,7 +123,7 @@ namespace Wormhole.Manager.TestHarness
                         item.ForeColor = System.Drawing.Color.Blue;
                         item.BackColor = System.Drawing.Color.White;
                     }
-                    string[] latestFiles = System.IO.Directory.GetFiles(latestFullPath);
+                    string[] latestFiles = System.IO.Directory.Exists(latestFullPath) ? System.IO.Directory.GetFiles(latestFullPath) : new string[0];
                     foreach (string file in latestFiles)
                     {
                         ListViewItem item = lstFiles.Items.Add(file, 1);
@@ -206,9 +207,9 @@ namespace Wormhole.Manager.TestHarness
 
                     lstFiles.Items.Clear();
 
-                    // A path counts as a file when its last segment contains a dot. No disk check
-                    // is made.
-                    if (sourcePath.LastIndexOf(".") > sourcePath.LastIndexOfAny(new char[] { '\\', '/' })) //if dealing with a file
+                    // A path counts as a file when its last segment contains a dot and the history
+                    // tree holds no folder of that name.
+                    if (sourcePath.LastIndexOf(".") > sourcePath.LastIndexOfAny(new char[] { '\\', '/' }) && !System.IO.Directory.Exists(historyFullPath)) //if dealing with a file
                     {
                         // For C:\docs\a.txt this gives a.txt, and parentDir becomes
                         // historyPath\C\docs, whose altdata.dat lists that file.
