@@ -112,7 +112,8 @@ namespace Wormhole.Manager.TestHarness
                     }
                     lstFiles.Items.Clear();
                     // A folder kept only in history has no latest copy; its history entries are listed alone.
-                    string[] latestFolders = System.IO.Directory.Exists(latestFullPath) ? System.IO.Directory.GetDirectories(latestFullPath) : new string[0];
+                    bool inLatest = System.IO.Directory.Exists(latestFullPath);
+                    string[] latestFolders = inLatest ? System.IO.Directory.GetDirectories(latestFullPath) : new string[0];
                     foreach (string folder in latestFolders)
                     {
                         ListViewItem item = lstFiles.Items.Add(folder, 0);
@@ -123,7 +124,7 @@ namespace Wormhole.Manager.TestHarness
                         item.ForeColor = System.Drawing.Color.Blue;
                         item.BackColor = System.Drawing.Color.White;
                     }
-                    string[] latestFiles = System.IO.Directory.Exists(latestFullPath) ? System.IO.Directory.GetFiles(latestFullPath) : new string[0];
+                    string[] latestFiles = inLatest ? System.IO.Directory.GetFiles(latestFullPath) : new string[0];
                     foreach (string file in latestFiles)
                     {
                         ListViewItem item = lstFiles.Items.Add(file, 1);
